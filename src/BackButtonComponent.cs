@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using DradeNorCSharpMessage.Core;
 using UnityEngine;
-using DradeNorCSharpMessage;
 using UnityEngine.SceneManagement;
 
 /// <summary>

@@ -22,7 +22,7 @@ public class FindingMatchPopup : MonoBehaviour, IBackButtonApplicable
 
     void NetworkComponentInstanceOnMatchFound(Stone[,] arg1, bool arg2, com.obvovan.reversi.protocol.Player arg3, com.obvovan.reversi.protocol.Player arg4)
     {
-        // Despite its name, this also cancels matchmaking and pops the back-button stack.
+        // Despite its name, this also cancels matchmaking and releases the unique back-button handler.
         DestroyWithoutDisconnect();
     }
 
@@ -33,7 +33,7 @@ public class FindingMatchPopup : MonoBehaviour, IBackButtonApplicable
 
     public void DestroyWithoutDisconnect()
     {
-        Singleton<BackButtonComponent>.Instance.Pop();
+        Singleton<BackButtonComponent>.Instance.ClearUniqueBackButtonApplicable();
         Singleton<NetworkComponent>.Instance.CancelFindingMatch();
         DestroyThis();
     }

@@ -145,7 +145,7 @@ public class LobbySceneManager : MonoBehaviour, IBackButtonApplicable {
 		GameObject popup = Instantiate(Resources.Load("MatchFindingPopup") as GameObject, _canvas.transform, false) as GameObject;
 	}
 
-    public void NetworkComponent_OnMatchFound(Stone[,] board, bool myTurn, Player me, Player opponent) {
+    public void NetworkComponent_OnMatchFound(Stone[,] board, bool myTurn, com.obvovan.reversi.protocol.Player me, com.obvovan.reversi.protocol.Player opponent) {
         StartCoroutine(LoadMultiplayerScene(board, myTurn, me, opponent));
         EnableMultiplayerButton();
         // Clearing the handler once a match is found means a later disconnect does not open the
@@ -169,7 +169,7 @@ public class LobbySceneManager : MonoBehaviour, IBackButtonApplicable {
         Singleton<NetworkComponent>.Instance.OnDisconnected = null;
     }
 
-    IEnumerator LoadMultiplayerScene(Stone[,] board, bool myTurn, Player me, Player opponent) {
+    IEnumerator LoadMultiplayerScene(Stone[,] board, bool myTurn, com.obvovan.reversi.protocol.Player me, com.obvovan.reversi.protocol.Player opponent) {
         // The scene is loaded additively, so the lobby stays loaded underneath it. The progress
         // bar mirrors AsyncOperation.progress, which moves from 0 to 1 while the scene loads.
         AsyncOperation sceneLoading = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Assets/Reversi/Scene/MultiplayerGame.unity", LoadSceneMode.Additive);

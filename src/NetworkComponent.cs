@@ -171,9 +171,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
 				}
     
 				byte messageId = readState.header [0];
-				// BitConverter reads in host byte order, while Send writes the length high byte
-				// first; the two agree only if the host is big-endian.
-				short payloadLength = BitConverter.ToInt16 (readState.header, 1);
+				short payloadLength = (short) ((readState.header [1] << 8) | readState.header [2]);
 				readState.headerRead = 0;
 
 				// The payload must fit in the fixed 512-byte receive buffer, otherwise the

@@ -5,7 +5,6 @@ using System.Reflection;
 using UnityEngine;
 using Tas.Json;
 using Tas.Helpers;
-using TasSDK;
 
 public class TasMainThreadDispatcher : Singleton<TasMainThreadDispatcher>
 {

@@ -1,0 +1,6 @@
+public enum GameOverState
+{
+    WIN,
+    LOSE,
+    DRAW
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a game screen manager.
+/// </summary>
+public interface IGameSceneManager
+{
+}
