@@ -38,7 +38,7 @@ public static class Scenes
 
     static Text Localized(string name, Transform parent, LocalizationKey key)
     {
-        Text t = Label(name, parent, key.ToString(), 300, 80);
+        Text t = Label(name, parent, string.Empty, 300, 80);
         t.gameObject.AddComponent<LocalizedTextComponent>().key = key;
         return t;
     }
@@ -127,9 +127,7 @@ public static class Scenes
 
     static AudioClip Clip(string name)
     {
-        AudioClip clip = new AudioClip();
-        clip.name = name;
-        return clip;
+        return AudioClip.Create(name, 1, 1, 44100, false);
     }
 
     static void BuildGame(bool multiplayer)

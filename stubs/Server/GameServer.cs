@@ -11,6 +11,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using com.obvovan.reversi.protocol;
 using FlatBuffers;
+using ProtocolPlayer = com.obvovan.reversi.protocol.Player;
 
 /// <summary>
 /// Binds server_host (from remote-config.json beside the binary): HTTP on port 80 for POST /signin,
@@ -23,6 +24,8 @@ public sealed class GameServer
     private const int StartRating = 1200;
     private const int EloFactor = 32;
     private const byte PlayRequest = 112;
+    // Requests name their time zone only by display name, which tells no country: all get this.
+    private const string Country = "KR";
     private static readonly TimeSpan OpponentWait = TimeSpan.FromSeconds(1);
     private static readonly TimeSpan ComputerThinking = TimeSpan.FromMilliseconds(400);
 
@@ -40,10 +43,9 @@ public sealed class GameServer
         public TcpClient Client;
         public string Uid = string.Empty;
         public string Name;
-        public string Country;
         public Game Game;
         public Stone Stone;
-        public int Request;
+        public int Request;  // counts match requests, so a stale wait timer knows it is stale
     }
 
     private sealed class Game
@@ -123,15 +125,6 @@ public sealed class GameServer
         return "guest-" + uid.Substring(0, Math.Min(6, uid.Length));
     }
 
-    /// <summary>
-    /// The request names its time zone only by display name, which does not say a country; every
-    /// player gets the same one.
-    /// </summary>
-    private static string CountryOf(string timezone)
-    {
-        return "KR";
-    }
-
     // ---- HTTP sign-in ----
 
     private async Task HttpLoop()
@@ -180,12 +173,10 @@ public sealed class GameServer
             return null;
         }
         string uid;
-        string timezone;
         using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
         using (JsonDocument json = JsonDocument.Parse(reader.ReadToEnd()))
         {
             uid = json.RootElement.GetProperty("uid").GetString();
-            timezone = json.RootElement.GetProperty("timezone").GetString();
         }
         byte[] digest = SHA256.HashData(Encoding.UTF8.GetBytes(uid));
         int[] dark = digest.Take(3).Select(b => 40 + b % 120).ToArray();
@@ -193,7 +184,7 @@ public sealed class GameServer
         {
             { "uid", uid },
             { "name", NameOf(uid) },
-            { "country", CountryOf(timezone) },
+            { "country", Country },
             { "cellColor1", "#" + string.Concat(dark.Select(v => v.ToString("X2"))) },
             { "cellColor2", "#" + string.Concat(dark.Select(v => (v + 60).ToString("X2"))) }
         };
@@ -260,9 +251,9 @@ public sealed class GameServer
                 }
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            Console.WriteLine("DEBUG " + e);
+            // The peer closed the connection, or Stop did.
         }
         lock (gate)
         {
@@ -282,7 +273,7 @@ public sealed class GameServer
         {
             waiting = null;
         }
-        if (c.Game != null)
+        if (c.Game != null && !stopped)
         {
             Finish(c.Game, c);
         }
@@ -322,7 +313,6 @@ public sealed class GameServer
         }
         c.Uid = request.Uid ?? string.Empty;
         c.Name = NameOf(c.Uid);
-        c.Country = CountryOf(request.Timezone);
         Log("match request from " + c.Name);
         Send(c, MessageType.WAIT, new byte[0]);
         if (waiting != null && waiting != c)
@@ -341,7 +331,7 @@ public sealed class GameServer
                 if (!stopped && waiting == c && c.Request == ticket)
                 {
                     waiting = null;
-                    StartGame(c, new Connection { Uid = "computer", Name = "Computer", Country = "KR" });
+                    StartGame(c, new Connection { Uid = "computer", Name = "Computer" });
                 }
             }
         });
@@ -365,19 +355,19 @@ public sealed class GameServer
     {
         FlatBufferBuilder builder = new FlatBufferBuilder(256);
         VectorOffset board = MatchRes.CreateBoardVector(builder, Encode(game.Model.Board, true));
-        Offset<Player> meOffset = CreatePlayer(builder, me);
-        Offset<Player> opponentOffset = CreatePlayer(builder, opponent);
+        Offset<ProtocolPlayer> meOffset = CreatePlayer(builder, me);
+        Offset<ProtocolPlayer> opponentOffset = CreatePlayer(builder, opponent);
         Piece turn = game.Model.CurrentStone == Stone.BLACK ? Piece.Black : Piece.White;
         builder.Finish(MatchRes.CreateMatchRes(builder, board, turn, meOffset, opponentOffset).Value);
         Send(me, MessageType.MATCH, builder.SizedByteArray());
     }
 
-    private Offset<Player> CreatePlayer(FlatBufferBuilder builder, Connection c)
+    private Offset<ProtocolPlayer> CreatePlayer(FlatBufferBuilder builder, Connection c)
     {
         StringOffset name = builder.CreateString(c.Name);
-        StringOffset country = builder.CreateString(c.Country);
+        StringOffset country = builder.CreateString(Country);
         Piece piece = c.Stone == Stone.BLACK ? Piece.Black : Piece.White;
-        return Player.CreatePlayer(builder, name, country, (ushort)RatingOf(allTimeRatings, c.Uid), piece);
+        return ProtocolPlayer.CreatePlayer(builder, name, country, (ushort)RatingOf(allTimeRatings, c.Uid), piece);
     }
 
     private void OnPlay(Connection c, Point move)

@@ -25,69 +25,50 @@ namespace UnityEngine
         }
 
         public T Get<T>(string fieldName) => Convert<T>(GetValue(target, BindingFlags.Instance, fieldName));
-
         public void Call(string methodName, params object[] args) => CallMethod(target, BindingFlags.Instance, methodName, args);
-
         public T Call<T>(string methodName, params object[] args) => Convert<T>(CallMethod(target, BindingFlags.Instance, methodName, args));
-
         public T GetStatic<T>(string fieldName) => Convert<T>(GetValue(null, BindingFlags.Static, fieldName));
-
         public void CallStatic(string methodName, params object[] args) => CallMethod(null, BindingFlags.Static, methodName, args);
-
         public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(CallMethod(null, BindingFlags.Static, methodName, args));
 
+        // A field, a property or a method without parameters of that name.
         private object GetValue(object instance, BindingFlags kind, string name)
         {
             FieldInfo field = type.GetField(name, Any | kind);
             if (field != null)
-            {
                 return field.GetValue(instance);
-            }
             PropertyInfo property = type.GetProperty(name, Any | kind);
             if (property != null)
-            {
                 return property.GetValue(instance);
-            }
             MethodInfo method = type.GetMethod(name, Any | kind, null, Type.EmptyTypes, null);
             if (method != null)
-            {
                 return Engine.InvokeRethrow(method, instance, null);
-            }
             throw new AndroidJavaException("No field '" + name + "' in " + type.FullName);
         }
 
+        // Arguments are passed as they are to the method of that name taking that many.
         private object CallMethod(object instance, BindingFlags kind, string name, object[] args)
         {
             args = args ?? new object[0];
             foreach (MethodInfo method in type.GetMethods(Any | kind))
-            {
                 if (method.Name == name && method.GetParameters().Length == args.Length)
-                {
                     return Engine.InvokeRethrow(method, instance, args);
-                }
-            }
             throw new AndroidJavaException("No method '" + name + "' with " + args.Length + " arguments in " + type.FullName);
         }
 
-        internal static T Convert<T>(object value)
+        private static T Convert<T>(object value)
         {
             if (value == null)
-            {
                 return default(T);
-            }
             if (value is T same)
-            {
                 return same;
-            }
             if (typeof(T) == typeof(AndroidJavaObject))
-            {
                 return (T) (object) UnityHost.WrapJavaObject(value);
-            }
             return (T) System.Convert.ChangeType(value, typeof(T));
         }
     }
 
-    // Works only for Java names the host registered, as off-device no Java class exists.
+    // Works only for Java names the host registered: off-device no Java class exists.
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) : base(null, Lookup(className))
@@ -98,12 +79,8 @@ namespace UnityEngine
         {
             Type type;
             lock (Engine.JavaClasses)
-            {
                 if (Engine.JavaClasses.TryGetValue(className, out type))
-                {
                     return type;
-                }
-            }
             throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
         }
     }
@@ -120,9 +97,7 @@ namespace UnityEngine
             args = args ?? new object[0];
             MethodInfo method = Engine.FindMethod(GetType(), methodName, args.Length);
             if (method == null)
-            {
                 throw new AndroidJavaException("No method '" + methodName + "' in proxy " + GetType().FullName);
-            }
             return UnityHost.WrapJavaObject(Engine.InvokeRethrow(method, this, args));
         }
     }

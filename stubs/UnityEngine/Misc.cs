@@ -2,50 +2,39 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    // Thread-safe: every call writes one line to Console.Out and raises Application.logMessageReceived.
+    // Thread-safe: each call writes one line to Console.Out and raises Application.logMessageReceived.
     public static class Debug
     {
         private static readonly object Sync = new object();
+        public static void Log(object message) => Write(LogType.Log, string.Empty, message);
+        public static void LogWarning(object message) => Write(LogType.Warning, "Warning: ", message);
+        public static void LogError(object message) => Write(LogType.Error, "Error: ", message);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Empty, string.Format(format, args));
 
-        public static void Log(object message) => Write(LogType.Log, message);
-
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
-
-        public static void LogError(object message) => Write(LogType.Error, message);
-
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-
+        // The line carries the exception's first stack frame; the event gets the whole trace.
         public static void LogException(Exception exception)
         {
             string condition = exception.GetType().Name + ": " + exception.Message;
             string stack = exception.StackTrace ?? string.Empty;
-            string firstFrame = stack.Split('\n')[0].Trim();
-            Write(LogType.Exception, condition, firstFrame.Length > 0 ? condition + " (" + firstFrame + ")" : condition, stack);
+            string frame = stack.Split('\n')[0].Trim();
+            Write(LogType.Exception, "Exception: " + condition + (frame.Length > 0 ? " (" + frame + ")" : string.Empty), condition, stack);
         }
 
-        private static void Write(LogType type, object message)
+        private static void Write(LogType type, string prefix, object message)
         {
             string condition = message == null ? "Null" : message.ToString();
-            string prefix = type == LogType.Warning ? "Warning: " : type == LogType.Error ? "Error: " : string.Empty;
-            Write(type, condition, prefix + condition, string.Empty);
+            Write(type, prefix + condition, condition, string.Empty);
         }
 
-        private static void Write(LogType type, string condition, string line, string stack)
+        private static void Write(LogType type, string line, string condition, string stack)
         {
             lock (Sync)
-            {
-                Console.Out.WriteLine(type == LogType.Exception ? "Exception: " + line : line);
-            }
+                Console.Out.WriteLine(line);
             Application.RaiseLog(condition, stack, type);
         }
     }
@@ -53,13 +42,9 @@ namespace UnityEngine
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
         public static event LogCallback logMessageReceived;
-
         public static event Action quitting;
-
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-
         public static void Quit() => quitting?.Invoke();
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
@@ -70,7 +55,7 @@ namespace UnityEngine
             }
             catch (Exception)
             {
-                // A failing log listener must not break the caller.
+                // A failing log listener must not break the code that logged.
             }
         }
 
@@ -86,21 +71,17 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
-        internal static void Advance(float realDelta, int frame)
+        internal static void Advance(float realDelta)
         {
             deltaTime = realDelta * timeScale;
             time += deltaTime;
-            frameCount = frame;
         }
 
         internal static void Reset()
         {
-            time = 0;
-            deltaTime = 0;
+            time = deltaTime = 0;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 
@@ -115,7 +96,6 @@ namespace UnityEngine
         private static readonly object Sync = new object();
         private static HashSet<KeyCode> next = new HashSet<KeyCode>();
         private static HashSet<KeyCode> down = new HashSet<KeyCode>();
-
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
         public static bool GetKeyDown(string name)
@@ -127,9 +107,7 @@ namespace UnityEngine
         internal static void Press(KeyCode key)
         {
             lock (Sync)
-            {
                 next.Add(key);
-            }
         }
 
         internal static void BeginFrame()
@@ -146,28 +124,23 @@ namespace UnityEngine
         internal static void Reset()
         {
             lock (Sync)
-            {
-                next = new HashSet<KeyCode>();
-                down = new HashSet<KeyCode>();
-            }
+                next = down = new HashSet<KeyCode>();
         }
     }
 
     public static class JsonUtility
     {
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
-
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, Options);
     }
 
-    // Sends the request for real on another thread; isDone turns true when the answer (or failure) is in.
-    public class WWW : CustomYieldInstruction, IDisposable
+    // Sends the request for real on another thread; isDone turns true once the answer or failure is in.
+    public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient Client = new HttpClient();
         private volatile bool done;
         private string errorText;
         private string body = string.Empty;
-        private byte[] data = new byte[0];
 
         public WWW(string url) : this(url, null, null)
         {
@@ -175,47 +148,34 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             Task.Run(() => Send(url, postData, headers));
         }
 
-        public string url { get; }
         public bool isDone => done;
         public string error => done ? errorText : null;
         public string text => done ? body : string.Empty;
-        public byte[] bytes => done ? data : new byte[0];
         public override bool keepWaiting => !done;
 
-        private async Task Send(string address, byte[] postData, Dictionary<string, string> headers)
+        // Content-Type goes on the content; Content-Length is computed by HttpClient, not copied.
+        private async Task Send(string url, byte[] postData, Dictionary<string, string> headers)
         {
             try
             {
-                HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, address);
+                HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
                 if (postData != null)
-                {
                     request.Content = new ByteArrayContent(postData);
-                }
                 foreach (KeyValuePair<string, string> header in headers ?? new Dictionary<string, string>())
                 {
-                    if (header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
-                    {
-                        continue;
-                    }
                     if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-                    {
                         request.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                        continue;
-                    }
-                    request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    else if (!header.Key.Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+                        request.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
                 using (HttpResponseMessage response = await Client.SendAsync(request))
                 {
-                    data = await response.Content.ReadAsByteArrayAsync();
-                    body = Encoding.UTF8.GetString(data);
+                    body = await response.Content.ReadAsStringAsync();
                     if (!response.IsSuccessStatusCode)
-                    {
                         errorText = (int) response.StatusCode + " " + response.ReasonPhrase;
-                    }
                 }
             }
             catch (Exception e)
@@ -227,30 +187,21 @@ namespace UnityEngine
                 done = true;
             }
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     public sealed class AudioClip : Object
     {
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name };
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name };
     }
 
     public sealed class AudioSource : Behaviour
     {
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null)
-            {
                 Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
-                return;
-            }
-            Debug.Log("[Sound] " + clip.name);
+            else
+                Debug.Log("[Sound] " + clip.name);
         }
     }
 
@@ -260,17 +211,5 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-    }
-
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public int width { get; }
-        public int height { get; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine runtime (UnityEngine): the host API, frame loop, life cycle and coroutines.
+// Stand-in for Unity's engine runtime (UnityEngine): the host API, frame loop, life cycle, coroutines and destruction.
 //
 // Host-facing extras (not Unity API), all on UnityHost:
 //   RunFrame(deltaTime)            one frame: time, keys, Start, Update, coroutines, scene ops, end of frame, destroys
@@ -21,22 +21,18 @@ namespace UnityEngine
     public static class UnityHost
     {
         public static void RunFrame(float deltaTime) => Engine.RunFrame(deltaTime);
-
         public static void RegisterScene(string name, Action build) => Engine.SceneBuilders[name] = build;
 
         public static void RegisterPrefab(string path, Func<GameObject> build) =>
             Engine.Prefabs[path] = CreatePrefab(path.Substring(path.LastIndexOf('/') + 1), build);
 
         public static GameObject CreatePrefab(string name, Func<GameObject> build) => new GameObject(name, build);
-
         public static void PressKey(KeyCode key) => Input.Press(key);
 
         public static void RegisterJavaClass(string javaName, Type type)
         {
             lock (Engine.JavaClasses)
-            {
                 Engine.JavaClasses[javaName] = type;
-            }
         }
 
         public static AndroidJavaObject WrapJavaObject(object target) =>
@@ -49,17 +45,9 @@ namespace UnityEngine
     {
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext() => keepWaiting;
-
-        public void Reset()
-        {
-        }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -105,8 +93,7 @@ namespace UnityEngine
         private const int Awake = 0, OnEnable = 1, Start = 2, Update = 3, OnDisable = 4, OnDestroy = 5;
         private static readonly string[] CallbackNames = { "Awake", "OnEnable", "Start", "Update", "OnDisable", "OnDestroy" };
         private static readonly Dictionary<Type, MethodInfo[]> Callbacks = new Dictionary<Type, MethodInfo[]>();
-        private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
+        private const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Component> Components = new List<Component>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
@@ -116,41 +103,31 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Type> JavaClasses = new Dictionary<string, Type>();
         internal static readonly List<SceneData> Scenes = new List<SceneData>();
         internal static readonly List<SceneOp> SceneOps = new List<SceneOp>();
-        internal static SceneData Ddol;
-        internal static SceneData Active;
-        internal static SceneData Building;
+        internal static SceneData Ddol, Active, Building;
         internal static List<Component> Pending = new List<Component>();
-        internal static int BuildDepth;
-        internal static int Frame;
+        internal static int BuildDepth, Frame;
+
+        // As in Unity, an exception escaping a script's own thread (a socket callback, say) is
+        // logged and the program goes on.
+        static Engine()
+        {
+            ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; });
+        }
 
         internal static void Check(Object o)
         {
             if (o.destroyed)
-            {
-                throw new MissingReferenceException("The object of type '" + o.GetType().Name +
-                    "' has been destroyed but you are still trying to access it.");
-            }
+                throw new MissingReferenceException("The object of type '" + o.GetType().Name + "' has been destroyed but you are still trying to access it.");
         }
 
-        internal static bool IsLive(GameObject g) =>
-            !g.destroyed && g.sceneData != null && g.sceneData.loaded && g.ActiveInHierarchy;
+        // Live: not a prefab handle, in a loaded scene (DontDestroyOnLoad included), active in hierarchy.
+        internal static bool IsLive(GameObject g) => !g.destroyed && g.sceneData != null && g.sceneData.loaded && g.ActiveInHierarchy;
 
         internal static List<Object> FindObjects(Type type)
         {
-            List<Object> found = new List<Object>();
             if (type == typeof(GameObject))
-            {
-                found.AddRange(Objects.FindAll(IsLive));
-                return found;
-            }
-            foreach (Component c in Components)
-            {
-                if (!c.destroyed && type.IsInstanceOfType(c) && IsLive(c.go))
-                {
-                    found.Add(c);
-                }
-            }
-            return found;
+                return Objects.FindAll(IsLive).ConvertAll(g => (Object) g);
+            return Components.FindAll(c => !c.destroyed && type.IsInstanceOfType(c) && IsLive(c.go)).ConvertAll(c => (Object) c);
         }
 
         // ---- objects and components ----
@@ -158,14 +135,9 @@ namespace UnityEngine
         internal static SceneData CreationScene()
         {
             if (Building != null)
-            {
                 return Building;
-            }
             if (Active == null)
-            {
-                Active = new SceneData("Untitled");
-                Scenes.Add(Active);
-            }
+                Scenes.Add(Active = new SceneData("Untitled"));
             return Active;
         }
 
@@ -179,33 +151,24 @@ namespace UnityEngine
         internal static void AttachTransform(GameObject go, Transform t)
         {
             t.go = go;
-            t.awoken = true;
-            t.enableCalled = true;
+            t.awoken = t.enableCalled = true;
             go.tr = t;
-            go.components.Add(t);
+            if (go.components.Count == 0)
+                go.components.Add(t);
+            else
+                go.components[0] = t;
             if (go.recipe == null)
-            {
                 Components.Add(t);
-            }
         }
 
         internal static Component AddComponent(GameObject go, Type type)
         {
-            if (typeof(Transform).IsAssignableFrom(type))
+            if (typeof(Transform).IsAssignableFrom(type) || typeof(IRequiresRectTransform).IsAssignableFrom(type))
             {
-                if (type == typeof(RectTransform) && !(go.tr is RectTransform))
-                {
+                if (!(go.tr is RectTransform) && type != typeof(Transform))
                     UpgradeToRect(go);
-                }
-                return go.tr;
-            }
-            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
-            {
-                throw new ArgumentException("AddComponent needs a concrete Component type, not " + type);
-            }
-            if (typeof(IRequiresRectTransform).IsAssignableFrom(type) && !(go.tr is RectTransform))
-            {
-                UpgradeToRect(go);
+                if (typeof(Transform).IsAssignableFrom(type))
+                    return go.tr;
             }
             Component c = (Component) Activator.CreateInstance(type, true);
             c.go = go;
@@ -218,113 +181,75 @@ namespace UnityEngine
                 Pending.Add(c);
             }
             else if (go.ActiveInHierarchy)
-            {
                 Wake(c);
-            }
             return c;
         }
 
-        // Unity swaps the Transform for a RectTransform when a UI component is added.
+        // As in Unity, adding a UI component swaps the object's Transform for a RectTransform.
         private static void UpgradeToRect(GameObject go)
         {
             Transform old = go.tr;
-            RectTransform r = new RectTransform();
-            r.localPosition = old.localPosition;
-            r.localScale = old.localScale;
-            r.localRotation = old.localRotation;
-            r.parentT = old.parentT;
+            RectTransform r = new RectTransform { localPosition = old.localPosition, localScale = old.localScale, parentT = old.parentT };
             r.children.AddRange(old.children);
-            foreach (Transform child in r.children)
-            {
-                child.parentT = r;
-            }
+            r.children.ForEach(child => child.parentT = r);
             if (old.parentT != null)
-            {
                 old.parentT.children[old.parentT.children.IndexOf(old)] = r;
-            }
-            r.go = go;
-            r.awoken = true;
-            r.enableCalled = true;
-            go.tr = r;
-            go.components[0] = r;
-            int index = Components.IndexOf(old);
-            if (index >= 0)
-            {
-                Components[index] = r;
-            }
+            Components.Remove(old);
+            AttachTransform(go, r);
             old.destroyed = true;
         }
 
         internal static void Reparent(Transform t, Transform p, bool worldPositionStays)
         {
             if (p == t.parentT)
-            {
                 return;
-            }
             GameObject go = t.go;
             Vector3 world = t.position;
             bool was = go.ActiveInHierarchy;
             if (t.parentT != null)
-            {
                 t.parentT.children.Remove(t);
-            }
-            else if (go.sceneData != null)
-            {
-                go.sceneData.roots.Remove(go);
-            }
+            else
+                go.sceneData?.roots.Remove(go);
             t.parentT = p;
             if (p != null)
             {
                 p.children.Add(t);
                 SetScene(go, p.go.sceneData);
             }
-            else if (go.sceneData != null)
-            {
-                go.sceneData.roots.Add(go);
-            }
+            else
+                go.sceneData?.roots.Add(go);
             if (worldPositionStays)
-            {
                 t.position = world;
-            }
             if (was != go.ActiveInHierarchy)
-            {
                 Propagate(go, !was);
-            }
         }
 
-        internal static void SetScene(GameObject go, SceneData scene)
+        private static void SetScene(GameObject go, SceneData scene)
         {
             go.sceneData = scene;
-            foreach (Transform child in go.tr.children)
-            {
-                SetScene(child.go, scene);
-            }
+            go.tr.children.ForEach(child => SetScene(child.go, scene));
         }
 
         internal static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.go;
-            if (go == null || go.destroyed || go.recipe != null || go.tr.parentT != null)
+            if (go == null || go.recipe != null || go.tr.parentT != null)
             {
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects.");
                 return;
             }
-            if (Ddol == null)
-            {
-                Ddol = new SceneData("DontDestroyOnLoad");
-            }
+            Ddol = Ddol ?? new SceneData("DontDestroyOnLoad");
             go.sceneData?.roots.Remove(go);
             Ddol.roots.Add(go);
             SetScene(go, Ddol);
         }
 
+        // Runs the recipe, parents and names the copy, and only then wakes its components.
         internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position)
         {
             GameObject handle = original as GameObject;
             if (ReferenceEquals(handle, null) || handle.recipe == null)
-            {
                 throw new NotSupportedException("Only prefab handles can be instantiated.");
-            }
             GameObject root;
             BuildDepth++;
             try
@@ -332,13 +257,9 @@ namespace UnityEngine
                 root = handle.recipe();
                 root.name = handle.name + "(Clone)";
                 if (parent != null)
-                {
                     Reparent(root.tr, parent, worldPositionStays);
-                }
                 if (position.HasValue)
-                {
                     root.tr.position = position.Value;
-                }
             }
             finally
             {
@@ -350,37 +271,32 @@ namespace UnityEngine
 
         // ---- life cycle ----
 
+        // Callbacks are found by name, any access, in the type or its base classes.
         private static MethodInfo[] CallbacksOf(Type type)
         {
             MethodInfo[] found;
-            if (!Callbacks.TryGetValue(type, out found))
-            {
-                found = new MethodInfo[CallbackNames.Length];
-                for (int i = 0; i < CallbackNames.Length; i++)
-                {
-                    for (Type t = type; t != null && t != typeof(MonoBehaviour) && found[i] == null; t = t.BaseType)
-                    {
-                        found[i] = t.GetMethod(CallbackNames[i], AnyInstance, null, Type.EmptyTypes, null);
-                    }
-                }
-                Callbacks[type] = found;
-            }
-            return found;
+            if (Callbacks.TryGetValue(type, out found))
+                return found;
+            found = new MethodInfo[CallbackNames.Length];
+            for (int i = 0; i < found.Length; i++)
+                for (Type t = type; t != typeof(Component) && found[i] == null; t = t.BaseType)
+                    found[i] = t.GetMethod(CallbackNames[i], Declared, null, Type.EmptyTypes, null);
+            return Callbacks[type] = found;
         }
 
+        // The first method of that name with that many parameters (any count when none has it).
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
+            MethodInfo any = null;
             for (Type t = type; t != null; t = t.BaseType)
-            {
-                foreach (MethodInfo m in t.GetMethods(AnyInstance))
-                {
-                    if (m.Name == name && (parameterCount < 0 || m.GetParameters().Length == parameterCount))
+                foreach (MethodInfo m in t.GetMethods(Declared))
+                    if (m.Name == name)
                     {
-                        return m;
+                        if (m.GetParameters().Length == parameterCount)
+                            return m;
+                        any = any ?? m;
                     }
-                }
-            }
-            return parameterCount >= 0 ? FindMethod(type, name, -1) : null;
+            return any;
         }
 
         internal static object InvokeRethrow(MethodInfo m, object target, object[] args)
@@ -396,20 +312,16 @@ namespace UnityEngine
             }
         }
 
+        // A script callback's exception is logged and the frame goes on.
         private static void Call(Component c, int which)
         {
             MethodInfo m = CallbacksOf(c.GetType())[which];
             if (m == null)
-            {
                 return;
-            }
             try
             {
-                object result = InvokeRethrow(m, c, null);
-                if (result is IEnumerator routine && c is MonoBehaviour mb)
-                {
-                    mb.StartCoroutine(routine);
-                }
+                if (InvokeRethrow(m, c, null) is IEnumerator routine)
+                    ((MonoBehaviour) c).StartCoroutine(routine);
             }
             catch (Exception e)
             {
@@ -421,9 +333,7 @@ namespace UnityEngine
         {
             c.pendingWake = false;
             if (c.awoken)
-            {
                 return;
-            }
             c.awoken = true;
             Call(c, Awake);
             if (!c.destroyed && !c.enableCalled && c.Enabled && c.go.ActiveInHierarchy)
@@ -441,36 +351,26 @@ namespace UnityEngine
                 Pending = new List<Component>();
                 list.ForEach(c => c.pendingWake = false);
                 foreach (Component c in list)
-                {
                     if (!c.destroyed && !c.awoken && c.go.ActiveInHierarchy)
-                    {
                         Wake(c);
-                    }
-                }
             }
         }
 
+        // go's activeInHierarchy changed: wake or enable, or disable and stop coroutines, down the tree.
         internal static void Propagate(GameObject go, bool nowActive)
         {
             foreach (Component c in go.components.ToArray())
             {
                 if (c.destroyed || c.pendingWake || go.ActiveInHierarchy != nowActive)
-                {
                     continue;
-                }
-                if (nowActive)
+                if (nowActive && !c.awoken)
+                    Wake(c);
+                else if (nowActive && c.Enabled && !c.enableCalled)
                 {
-                    if (!c.awoken)
-                    {
-                        Wake(c);
-                    }
-                    else if (c.Enabled && !c.enableCalled)
-                    {
-                        c.enableCalled = true;
-                        Call(c, OnEnable);
-                    }
+                    c.enableCalled = true;
+                    Call(c, OnEnable);
                 }
-                else
+                else if (!nowActive)
                 {
                     if (c.enableCalled)
                     {
@@ -481,20 +381,14 @@ namespace UnityEngine
                 }
             }
             foreach (Transform child in go.tr.children.ToArray())
-            {
                 if (child.go.active && !child.go.destroyed)
-                {
                     Propagate(child.go, nowActive);
-                }
-            }
         }
 
         internal static void EnabledChanged(Behaviour b)
         {
             if (b.destroyed || !b.awoken || b.pendingWake || !b.go.ActiveInHierarchy || b.enabled == b.enableCalled)
-            {
                 return;
-            }
             b.enableCalled = b.enabled;
             Call(b, b.enabled ? OnEnable : OnDisable);
         }
@@ -504,18 +398,13 @@ namespace UnityEngine
         internal static void Destroy(Object obj)
         {
             if (!ReferenceEquals(obj, null) && !obj.destroyed && !DestroyQueue.Contains(obj))
-            {
                 DestroyQueue.Add(obj);
-            }
         }
 
         private static void CollectTree(GameObject go, List<GameObject> into)
         {
             into.Add(go);
-            foreach (Transform child in go.tr.children)
-            {
-                CollectTree(child.go, into);
-            }
+            go.tr.children.ForEach(child => CollectTree(child.go, into));
         }
 
         private static void ProcessDestroyQueue()
@@ -528,22 +417,14 @@ namespace UnityEngine
                 List<Component> components = new List<Component>();
                 foreach (Object o in queued)
                 {
-                    if (o.destroyed)
-                    {
+                    if (o.destroyed || o is Transform)
                         continue;
-                    }
                     if (o is GameObject g)
-                    {
                         CollectTree(g, objects);
-                    }
-                    else if (o is Component c && !(c is Transform))
-                    {
+                    else if (o is Component c)
                         components.Add(c);
-                    }
-                    else if (!(o is Component))
-                    {
+                    else
                         o.destroyed = true;
-                    }
                 }
                 DestroyNow(objects, components);
             }
@@ -557,20 +438,14 @@ namespace UnityEngine
             objects.ForEach(g => all.AddRange(g.components));
             all.RemoveAll(c => c.destroyed);
             foreach (Component c in all)
-            {
                 if (c.enableCalled && !(c is Transform))
                 {
                     c.enableCalled = false;
                     Call(c, OnDisable);
                 }
-            }
             foreach (Component c in all)
-            {
                 if (c.awoken && !c.destroyed)
-                {
                     Call(c, OnDestroy);
-                }
-            }
             foreach (Component c in all)
             {
                 c.destroyed = true;
@@ -580,10 +455,7 @@ namespace UnityEngine
             foreach (GameObject g in objects)
             {
                 g.destroyed = true;
-                if (g.tr.parentT != null)
-                {
-                    g.tr.parentT.children.Remove(g.tr);
-                }
+                g.tr.parentT?.children.Remove(g.tr);
                 g.sceneData?.roots.Remove(g);
             }
             Objects.RemoveAll(g => g.destroyed);
@@ -592,22 +464,18 @@ namespace UnityEngine
 
         // ---- scenes ----
 
-        internal static SceneData LoadNow(string name, LoadSceneMode mode)
+        internal static void LoadNow(string name, LoadSceneMode mode)
         {
             Action build;
             if (!SceneBuilders.TryGetValue(name, out build))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been registered.");
-                return null;
+                return;
             }
             SceneData old = Active;
             if (mode == LoadSceneMode.Single)
-            {
                 foreach (SceneData s in Scenes.ToArray())
-                {
                     UnloadNow(s, false);
-                }
-            }
             SceneData scene = new SceneData(name);
             Scenes.Add(scene);
             SceneData outer = Building;
@@ -623,62 +491,47 @@ namespace UnityEngine
                 BuildDepth--;
             }
             if (mode == LoadSceneMode.Single)
-            {
                 Active = scene;
-            }
             FlushPending();
             if (mode == LoadSceneMode.Single)
-            {
                 SceneManager.RaiseActiveSceneChanged(old, scene);
-            }
-            return scene;
         }
 
+        // Destroys the scene's objects; if it was active, the first other loaded scene becomes active.
         internal static void UnloadNow(SceneData scene, bool raise)
         {
             if (!scene.loaded)
-            {
                 return;
-            }
             List<GameObject> objects = new List<GameObject>();
             foreach (GameObject root in scene.roots.ToArray())
-            {
                 CollectTree(root, objects);
-            }
             DestroyNow(objects, new List<Component>());
             scene.loaded = false;
             Scenes.Remove(scene);
-            if (Active == scene)
-            {
-                Active = Scenes.Count > 0 ? Scenes[0] : null;
-                if (raise && Active != null)
-                {
-                    SceneManager.RaiseActiveSceneChanged(scene, Active);
-                }
-            }
+            if (Active != scene)
+                return;
+            Active = Scenes.Count > 0 ? Scenes[0] : null;
+            if (raise && Active != null)
+                SceneManager.RaiseActiveSceneChanged(scene, Active);
         }
 
+        // An unload happens on the next frame; a load reports progress 0.5, then builds a frame later.
         private static void AdvanceSceneOps()
         {
             foreach (SceneOp op in SceneOps.ToArray())
             {
-                op.steps++;
-                if (op.unload != null)
-                {
-                    UnloadNow(op.unload, true);
-                }
-                else if (op.steps == 1)
+                if (op.unload == null && op.operation.progress == 0)
                 {
                     op.operation.progress = 0.5f;
                     continue;
                 }
+                SceneOps.Remove(op);
+                if (op.unload != null)
+                    UnloadNow(op.unload, true);
                 else
-                {
                     LoadNow(op.name, op.mode);
-                }
                 op.operation.progress = 1f;
                 op.operation.isDone = true;
-                SceneOps.Remove(op);
             }
         }
 
@@ -699,16 +552,18 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void EndCoroutine(Coroutine co, bool failed)
+        internal static void StopCoroutine(Coroutine co) => EndCoroutine(co, true);
+
+        private static void EndCoroutine(Coroutine co, bool failed)
         {
-            if (!co.done)
-            {
-                co.done = true;
-                co.failed = failed;
-                co.owner.running.Remove(co);
-            }
+            if (co.done)
+                return;
+            co.done = true;
+            co.failed = failed;
+            co.owner.running.Remove(co);
         }
 
+        // Runs to the next yield; a yielded IEnumerator runs as a child on the same coroutine.
         private static void Step(Coroutine co)
         {
             while (!co.done)
@@ -726,60 +581,43 @@ namespace UnityEngine
                     return;
                 }
                 if (co.done)
-                {
                     return;
-                }
                 if (!more)
                 {
                     co.stack.Pop();
                     if (co.stack.Count == 0)
-                    {
                         EndCoroutine(co, false);
-                    }
                     continue;
                 }
-                object yielded = top.Current;
-                if (yielded is IEnumerator inner && !(yielded is CustomYieldInstruction))
+                if (top.Current is IEnumerator inner)
                 {
                     co.stack.Push(inner);
                     continue;
                 }
-                co.wait = yielded;
+                co.wait = top.Current;
                 co.waitFrame = Frame;
-                if (yielded is WaitForSeconds w)
-                {
+                if (co.wait is WaitForSeconds w)
                     co.waitUntil = Time.time + w.seconds;
-                }
                 return;
             }
         }
 
         private static bool Ready(Coroutine co)
         {
-            object y = co.wait;
             bool nextFrame = Frame > co.waitFrame;
-            if (y is WaitForSeconds)
-            {
+            if (co.wait is WaitForSeconds)
                 return nextFrame && Time.time >= co.waitUntil;
-            }
-            if (y is Coroutine child)
+            if (co.wait is AsyncOperation op)
+                return op.isDone;
+            if (co.wait is Coroutine child)
             {
+                // A child that failed or was stopped ends the parent too.
                 if (child.done && child.failed)
-                {
                     EndCoroutine(co, true);
-                }
                 return child.done;
             }
-            if (y is AsyncOperation op)
+            if (co.wait is CustomYieldInstruction custom && nextFrame)
             {
-                return op.isDone;
-            }
-            if (y is CustomYieldInstruction custom)
-            {
-                if (!nextFrame)
-                {
-                    return false;
-                }
                 try
                 {
                     return !custom.keepWaiting;
@@ -791,7 +629,7 @@ namespace UnityEngine
                     return false;
                 }
             }
-            return nextFrame;
+            return nextFrame && !(co.wait is CustomYieldInstruction);
         }
 
         private static void RunCoroutines(bool endOfFrame)
@@ -799,47 +637,32 @@ namespace UnityEngine
             foreach (Coroutine co in Coroutines.ToArray())
             {
                 if (co.done || (co.wait is WaitForEndOfFrame) != endOfFrame)
-                {
                     continue;
-                }
                 if (co.owner.destroyed)
-                {
                     EndCoroutine(co, true);
-                    continue;
-                }
-                if (endOfFrame || Ready(co))
-                {
-                    if (!co.done)
-                    {
-                        Step(co);
-                    }
-                }
+                else if ((endOfFrame || Ready(co)) && !co.done)
+                    Step(co);
             }
             Coroutines.RemoveAll(c => c.done);
         }
 
         // ---- frame ----
 
+        // Components created during this frame (createdFrame == Frame) get Start and Update next frame.
         internal static void RunFrame(float deltaTime)
         {
             Frame++;
-            Time.Advance(deltaTime, Frame);
+            Time.Advance(deltaTime);
             Input.BeginFrame();
             foreach (Component c in Components.ToArray())
-            {
                 if (!c.started && c.enableCalled && !c.destroyed && c.createdFrame < Frame && c is MonoBehaviour)
                 {
                     c.started = true;
                     Call(c, Start);
                 }
-            }
             foreach (Component c in Components.ToArray())
-            {
                 if (c.started && c.enableCalled && !c.destroyed && c.createdFrame < Frame)
-                {
                     Call(c, Update);
-                }
-            }
             RunCoroutines(false);
             AdvanceSceneOps();
             RunCoroutines(true);
@@ -849,30 +672,24 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            List<GameObject> all = Objects.FindAll(g => !g.destroyed);
-            DestroyNow(all, new List<Component>());
+            DestroyNow(new List<GameObject>(Objects), new List<Component>());
             Objects.ForEach(g => g.destroyed = true);
             Components.ForEach(c => c.destroyed = true);
+            Coroutines.ForEach(c => c.done = true);
+            Scenes.ForEach(s => s.loaded = false);
             Objects.Clear();
             Components.Clear();
-            Coroutines.ForEach(c => c.done = true);
             Coroutines.Clear();
             DestroyQueue.Clear();
             SceneBuilders.Clear();
             Prefabs.Clear();
             lock (JavaClasses)
-            {
                 JavaClasses.Clear();
-            }
-            Scenes.ForEach(s => s.loaded = false);
             Scenes.Clear();
             SceneOps.Clear();
-            Ddol = null;
-            Active = null;
-            Building = null;
+            Ddol = Active = Building = null;
             Pending = new List<Component>();
-            BuildDepth = 0;
-            Frame = 0;
+            BuildDepth = Frame = 0;
             Time.Reset();
             Input.Reset();
             Screen.sleepTimeout = SleepTimeout.SystemSetting;

@@ -26,8 +26,7 @@ namespace UnityEngine
         internal string name;
         internal SceneManagement.LoadSceneMode mode;
         internal SceneData unload;
-        internal AsyncOperation operation;
-        internal int steps;
+        internal AsyncOperation operation = new AsyncOperation();
     }
 
     public class AsyncOperation : YieldInstruction
@@ -50,7 +49,6 @@ namespace UnityEngine
             return found != null && systemTypeInstance.IsInstanceOfType(found) ? found : null;
         }
 
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
     }
 }
 
@@ -74,8 +72,6 @@ namespace UnityEngine.SceneManagement
         public int handle => data == null ? 0 : data.handle;
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public int rootCount => GetRootGameObjects().Length;
-
         public bool IsValid() => isLoaded;
 
         public GameObject[] GetRootGameObjects() =>
@@ -83,9 +79,7 @@ namespace UnityEngine.SceneManagement
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-
         public override bool Equals(object other) => other is Scene s && s.handle == handle;
-
         public override int GetHashCode() => handle;
     }
 
@@ -95,11 +89,8 @@ namespace UnityEngine.SceneManagement
 
         // The DontDestroyOnLoad scene is not counted.
         public static int sceneCount => Engine.Scenes.Count;
-
         public static Scene GetActiveScene() => new Scene(Engine.Active);
-
         public static Scene GetSceneAt(int index) => new Scene(Engine.Scenes[index]);
-
         public static Scene GetSceneByName(string name) => new Scene(Engine.Scenes.Find(s => s.name == name));
 
         public static bool SetActiveScene(Scene scene)
@@ -118,10 +109,7 @@ namespace UnityEngine.SceneManagement
         }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.LoadNow(SceneName(sceneName), mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         // The scene is built during a later RunFrame; progress rises over two frames.
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
@@ -132,12 +120,10 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been registered.");
                 return null;
             }
-            SceneOp op = new SceneOp { name = name, mode = mode, operation = new AsyncOperation() };
+            SceneOp op = new SceneOp { name = name, mode = mode };
             Engine.SceneOps.Add(op);
             return op.operation;
         }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(SceneName(sceneName)));
 
         // The scene's objects are destroyed during the next RunFrame.
         public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -146,7 +132,7 @@ namespace UnityEngine.SceneManagement
             {
                 throw new ArgumentException("Scene to unload is invalid");
             }
-            SceneOp op = new SceneOp { unload = scene.data, operation = new AsyncOperation() };
+            SceneOp op = new SceneOp { unload = scene.data };
             Engine.SceneOps.Add(op);
             return op.operation;
         }

@@ -18,20 +18,15 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-
     public delegate void UnityAction<T0>(T0 arg0);
-
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // Each listener's exception is logged, and the remaining listeners still run.
     public class UnityEvent
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
-
         public void AddListener(UnityAction call) => listeners.Add(call);
-
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
         public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()
@@ -58,17 +53,13 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
     }
 
-    public class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public virtual string text { get; set; } = string.Empty;
         public FontStyle fontStyle { get; set; }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         private float fill = 1f;
 
@@ -82,18 +73,15 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture { get; set; }
     }
 
-    public class Selectable : MonoBehaviour, IRequiresRectTransform
+    public class Button : MonoBehaviour, IRequiresRectTransform
     {
         public bool interactable { get; set; } = true;
-    }
 
-    public class Button : Selectable
-    {
         public class ButtonClickedEvent : UnityEvent
         {
         }
