@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -27,10 +28,9 @@ public class NetworkComponent : Singleton<NetworkComponent>
     private bool isFindingMatch;
 
     /// <summary>
-    /// Filled from socket callback threads and drained in Update; Queue&lt;T&gt; itself has no
-    /// locking.
+    /// Filled from socket callback threads and drained in Update.
     /// </summary>
-    public static readonly Queue<Action> ExecuteOnMainThread = new Queue<Action>();
+    public static readonly ConcurrentQueue<Action> ExecuteOnMainThread = new ConcurrentQueue<Action>();
     public Action<Stone[,],bool,com.obvovan.reversi.protocol.Player,com.obvovan.reversi.protocol.Player> OnMatchFound;
     public Action OnMatchWait;
     public Action<Stone[,], bool> OnPut;
@@ -41,8 +41,9 @@ public class NetworkComponent : Singleton<NetworkComponent>
     void Update()
 	{
 		// Drains every queued action in one frame, including ones queued while draining.
-		while (ExecuteOnMainThread.Count > 0) {
-			ExecuteOnMainThread.Dequeue().Invoke();
+		Action action;
+		while (ExecuteOnMainThread.TryDequeue(out action)) {
+			action.Invoke();
 		}
 	}
 
