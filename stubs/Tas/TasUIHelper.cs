@@ -77,8 +77,7 @@ public sealed class TasUIHelper
 
     public List<string> GetAllComponentTypes()
     {
-        return ActiveObjects().SelectMany(go => go.GetComponents<Component>())
-            .Where(c => c != null).Select(c => c.GetType().FullName).Distinct().ToList();
+        return ComponentTypes().Select(t => t.FullName).Distinct().ToList();
     }
 
     /// <summary>
@@ -86,8 +85,7 @@ public sealed class TasUIHelper
     /// </summary>
     public string GetComponentInfo(string typeName)
     {
-        Type type = ActiveObjects().SelectMany(go => go.GetComponents<Component>())
-            .Where(c => c != null).Select(c => c.GetType()).FirstOrDefault(t => t.FullName == typeName)
+        Type type = ComponentTypes().FirstOrDefault(t => t.FullName == typeName)
             ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
         if (type == null)
         {
@@ -179,6 +177,12 @@ public sealed class TasUIHelper
     private static IEnumerable<GameObject> ActiveObjects()
     {
         return UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Select(t => ((Transform)t).gameObject);
+    }
+
+    // The types of the components on active objects, a missing script's null skipped.
+    private static IEnumerable<Type> ComponentTypes()
+    {
+        return ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => c != null).Select(c => c.GetType());
     }
 
     private static List<TasUIObject> Find(Func<GameObject, bool> match, double[] position)
