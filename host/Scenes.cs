@@ -189,7 +189,11 @@ public static class Scenes
 
     static GameObject BuildPopup()
     {
-        GameObject root = Ui("Popup", null, 1000, 700);
+        // Stretched across the canvas's width; OpenPopup insets it 40 from each side.
+        GameObject root = Ui("Popup", null, 0, 700);
+        RectTransform rt = root.GetComponent<RectTransform>();
+        rt.anchorMin = new Vector2(0, 0.5f);
+        rt.anchorMax = new Vector2(1, 0.5f);
         root.AddComponent<Image>();
         PopupPanel panel = root.AddComponent<PopupPanel>();
         panel.titleText = Label("Title", root.transform, string.Empty, 900, 100, 0, 250);

@@ -13,7 +13,6 @@ namespace Facebook.Unity
 
     public interface ILoginResult
     {
-        AccessToken AccessToken { get; }
     }
 
     public class AccessToken
@@ -36,7 +35,6 @@ namespace Facebook.Unity
     {
         private sealed class LoginResult : ILoginResult
         {
-            public AccessToken AccessToken { get; set; }
         }
 
         public static bool IsInitialized { get; private set; }
@@ -70,7 +68,7 @@ namespace Facebook.Unity
             Console.WriteLine("[Facebook] logged in " + userId);
             if (callback != null)
             {
-                callback(new LoginResult { AccessToken = AccessToken.CurrentAccessToken });
+                callback(new LoginResult());
             }
         }
     }

@@ -33,7 +33,6 @@ public sealed class GameServer
     private readonly HttpListener http = new HttpListener();
     private readonly List<Connection> connections = new List<Connection>();
     private readonly Dictionary<string, int> allTimeRatings = new Dictionary<string, int>();
-    private readonly Dictionary<string, int> weeklyRatings = new Dictionary<string, int>();
     private TcpListener tcp;
     private Connection waiting;
     private bool stopped;
@@ -449,7 +448,6 @@ public sealed class GameServer
         int white = game.Model.WhiteStones;
         double blackScore = resigned != null ? (resigned == game.Black ? 0 : 1) : black > white ? 1 : black < white ? 0 : 0.5;
         int[] allTime = Rate(allTimeRatings, game.Black.Uid, game.White.Uid, blackScore);
-        int[] weekly = Rate(weeklyRatings, game.Black.Uid, game.White.Uid, blackScore);
         FinishType type = resigned != null ? FinishType.Resign : FinishType.Normal;
         Log("finish " + type + " " + black + ":" + white + ", " + game.Black.Name + " " + allTime[0] + "->" + allTime[1] + ", " + game.White.Name + " " + allTime[2] + "->" + allTime[3]);
         sbyte[] board = Encode(game.Model.Board, false);
@@ -460,7 +458,7 @@ public sealed class GameServer
             FinishResult result = score == 1 ? FinishResult.Win : score == 0 ? FinishResult.Lose : FinishResult.Draw;
             FlatBufferBuilder builder = new FlatBufferBuilder(128);
             VectorOffset boardOffset = FinishRes.CreateBoardVector(builder, board);
-            builder.Finish(FinishRes.CreateFinishRes(builder, type, result, boardOffset, weekly[i], weekly[i + 1], allTime[i], allTime[i + 1]).Value);
+            builder.Finish(FinishRes.CreateFinishRes(builder, type, result, boardOffset, allTime[i], allTime[i + 1], allTime[i], allTime[i + 1]).Value);
             Send(c, MessageType.FINISH, builder.SizedByteArray());
         }
     }

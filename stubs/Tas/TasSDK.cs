@@ -18,11 +18,6 @@ public static class TasSDK
     {
         return TasInternal.GetInstance().RegisterDelegate(name, receiver);
     }
-
-    public static bool RegisterReceiver(string name, TasAsyncMessageReceiver receiver)
-    {
-        return TasInternal.GetInstance().RegisterDelegate(name, receiver);
-    }
 }
 
 /// <summary>

@@ -35,9 +35,9 @@ public sealed class TasUIHelper
         return names;
     }
 
-    public List<TasUIObject> GetGameObjectListByMarker(string marker, double[] position = null)
+    public List<TasUIObject> GetGameObjectListByMarker(string marker)
     {
-        return Find(go => MarkerOf(go) == marker, position);
+        return Find(go => MarkerOf(go) == marker, null);
     }
 
     public List<TasUIObject> GetGameObjectListByName(string name, double[] position = null)
@@ -85,8 +85,7 @@ public sealed class TasUIHelper
     /// </summary>
     public string GetComponentInfo(string typeName)
     {
-        Type type = ComponentTypes().FirstOrDefault(t => t.FullName == typeName)
-            ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+        Type type = ComponentTypes().FirstOrDefault(t => t.FullName == typeName);
         if (type == null)
         {
             return Constants.TAS_PARAMETER_ERROR_MESSAGE;

@@ -11,15 +11,6 @@ public static class TasService
     private static AndroidJavaProxy listener;
     private static int lastMessageId;
     private static readonly ConcurrentDictionary<int, TaskCompletionSource<string>> replies = new ConcurrentDictionary<int, TaskCompletionSource<string>>();
-    private static readonly List<string> asyncMessages = new List<string>();
-
-    /// <summary>
-    /// The JSON results of finished async actions, in arrival order (a copy).
-    /// </summary>
-    public static List<string> AsyncMessages
-    {
-        get { lock (asyncMessages) { return new List<string>(asyncMessages); } }
-    }
 
     public static void Register()
     {
@@ -28,16 +19,12 @@ public static class TasService
     }
 
     /// <summary>
-    /// Drops the replies, pending requests and async results. The listener stays, like the SDK's
+    /// Drops the replies and pending requests. The listener stays, like the SDK's
     /// process-wide TasInternal, which initializes it once and never again.
     /// </summary>
     public static void Reset()
     {
         replies.Clear();
-        lock (asyncMessages)
-        {
-            asyncMessages.Clear();
-        }
     }
 
     /// <summary>
@@ -93,10 +80,7 @@ public static class TasService
 
         public static void sendAsyncMessage(string json)
         {
-            lock (asyncMessages)
-            {
-                asyncMessages.Add(json);
-            }
+            Debug.Log("[TAS] async result " + json);
         }
     }
 

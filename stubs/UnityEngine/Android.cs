@@ -25,25 +25,17 @@ namespace UnityEngine
         }
 
         public T Get<T>(string fieldName) => Convert<T>(GetValue(target, BindingFlags.Instance, fieldName));
-        public void Call(string methodName, params object[] args) => CallMethod(target, BindingFlags.Instance, methodName, args);
         public T Call<T>(string methodName, params object[] args) => Convert<T>(CallMethod(target, BindingFlags.Instance, methodName, args));
         public T GetStatic<T>(string fieldName) => Convert<T>(GetValue(null, BindingFlags.Static, fieldName));
         public void CallStatic(string methodName, params object[] args) => CallMethod(null, BindingFlags.Static, methodName, args);
         public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(CallMethod(null, BindingFlags.Static, methodName, args));
 
-        // A field, a property or a method without parameters of that name.
         private object GetValue(object instance, BindingFlags kind, string name)
         {
             FieldInfo field = type.GetField(name, Any | kind);
-            if (field != null)
-                return field.GetValue(instance);
-            PropertyInfo property = type.GetProperty(name, Any | kind);
-            if (property != null)
-                return property.GetValue(instance);
-            MethodInfo method = type.GetMethod(name, Any | kind, null, Type.EmptyTypes, null);
-            if (method != null)
-                return Engine.InvokeRethrow(method, instance, null);
-            throw new AndroidJavaException("No field '" + name + "' in " + type.FullName);
+            if (field == null)
+                throw new AndroidJavaException("No field '" + name + "' in " + type.FullName);
+            return field.GetValue(instance);
         }
 
         // Arguments are passed as they are to the method of that name taking that many.
@@ -58,13 +50,9 @@ namespace UnityEngine
 
         private static T Convert<T>(object value)
         {
-            if (value == null)
-                return default(T);
-            if (value is T same)
-                return same;
             if (typeof(T) == typeof(AndroidJavaObject))
                 return (T) (object) UnityHost.WrapJavaObject(value);
-            return (T) System.Convert.ChangeType(value, typeof(T));
+            return (T) value;
         }
     }
 

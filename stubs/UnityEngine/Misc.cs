@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine runtime (UnityEngine): Debug, Application, Time, Screen, Input, JsonUtility, WWW, audio and art assets.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -44,8 +45,19 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static void Quit() => quitting?.Invoke();
+
+        // The value named by the UI culture's language in English (ko-KR gives Korean), else Unknown.
+        public static SystemLanguage systemLanguage
+        {
+            get
+            {
+                CultureInfo culture = CultureInfo.CurrentUICulture;
+                SystemLanguage language;
+                string name = (culture.IsNeutralCulture ? culture : culture.Parent).EnglishName;
+                return Enum.TryParse(name, out language) ? language : SystemLanguage.Unknown;
+            }
+        }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -93,7 +105,6 @@ namespace UnityEngine
     // A key pressed by the host is down during the next frame only.
     public static class Input
     {
-        private static readonly object Sync = new object();
         private static HashSet<KeyCode> next = new HashSet<KeyCode>();
         private static HashSet<KeyCode> down = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -104,28 +115,17 @@ namespace UnityEngine
             return Enum.TryParse(name, true, out key) && GetKeyDown(key);
         }
 
-        internal static void Press(KeyCode key)
-        {
-            lock (Sync)
-                next.Add(key);
-        }
+        internal static void Press(KeyCode key) => next.Add(key);
 
         internal static void BeginFrame()
         {
-            lock (Sync)
-            {
-                down = next;
-                next = new HashSet<KeyCode>();
-            }
+            down = next;
+            next = new HashSet<KeyCode>();
         }
 
         internal static void EndFrame() => down = new HashSet<KeyCode>();
 
-        internal static void Reset()
-        {
-            lock (Sync)
-                next = down = new HashSet<KeyCode>();
-        }
+        internal static void Reset() => next = down = new HashSet<KeyCode>();
     }
 
     public static class JsonUtility
@@ -141,10 +141,6 @@ namespace UnityEngine
         private volatile bool done;
         private string errorText;
         private string body = string.Empty;
-
-        public WWW(string url) : this(url, null, null)
-        {
-        }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {

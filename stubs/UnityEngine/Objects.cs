@@ -34,19 +34,17 @@ namespace UnityEngine
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) || IsNull(b) ? IsNull(a) && IsNull(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public static void Destroy(Object obj) => Engine.Destroy(obj);
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
-        public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, null);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false, null);
+        public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, null);
 
+        // The callers pass false: the copy keeps its local position under the parent.
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) =>
-            Engine.Instantiate(original, parent, worldPositionStays, null);
+            Engine.Instantiate(original, parent, null);
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Engine.Instantiate(original, parent, true, position);
+            Engine.Instantiate(original, parent, position);
 
-        public static T Instantiate<T>(T original) where T : Object => (T) Instantiate((Object) original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T) Instantiate((Object) original, parent);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
@@ -58,7 +56,6 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T)).ConvertAll(o => (T) o).ToArray();
         public static Object FindObjectOfType(Type type) => Engine.FindObjects(type).Find(o => true);
-        public static T FindObjectOfType<T>() where T : Object => (T) FindObjectOfType(typeof(T));
     }
 
     public sealed class GameObject : Object
@@ -69,21 +66,11 @@ namespace UnityEngine
         internal bool active = true;
         internal SceneData sceneData;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
             Engine.AttachTransform(this, new Transform());
             Engine.PlaceNew(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-                AddComponent(type);
         }
 
         // A prefab handle: not a live object; Instantiate runs the recipe.
@@ -116,8 +103,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public SceneManagement.Scene scene => new SceneManagement.Scene(sceneData);
 
         public void SetActive(bool value)
         {
@@ -156,7 +141,6 @@ namespace UnityEngine
             return components.FindAll(typeof(T).IsInstanceOfType).ConvertAll(c => (T) (object) c).ToArray();
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive, false).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
@@ -217,13 +201,8 @@ namespace UnityEngine
             set { go.name = value; }
         }
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -248,7 +227,6 @@ namespace UnityEngine
     {
         internal readonly List<Coroutine> running = new List<Coroutine>();
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 
         // The method is found by name (any access, base classes too); StopCoroutine(name) stops it.
         public Coroutine StartCoroutine(string methodName, object value)
@@ -282,20 +260,14 @@ namespace UnityEngine
             set { localPosition = parentT == null ? value : value - parentT.position; }
         }
 
-        public Transform parent
-        {
-            get { return parentT; }
-            set { SetParent(value, true); }
-        }
-
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public void SetParent(Transform p) => SetParent(p, true);
 
+        // The callers pass false: the local position is kept.
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Engine.Check(this);
-            Engine.Reparent(this, p, worldPositionStays);
+            Engine.Reparent(this, p);
         }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

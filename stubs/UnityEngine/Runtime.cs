@@ -125,8 +125,6 @@ namespace UnityEngine
 
         internal static List<Object> FindObjects(Type type)
         {
-            if (type == typeof(GameObject))
-                return Objects.FindAll(IsLive).ConvertAll(g => (Object) g);
             return Components.FindAll(c => !c.destroyed && type.IsInstanceOfType(c) && IsLive(c.go)).ConvertAll(c => (Object) c);
         }
 
@@ -189,22 +187,17 @@ namespace UnityEngine
         private static void UpgradeToRect(GameObject go)
         {
             Transform old = go.tr;
-            RectTransform r = new RectTransform { localPosition = old.localPosition, localScale = old.localScale, parentT = old.parentT };
-            r.children.AddRange(old.children);
-            r.children.ForEach(child => child.parentT = r);
-            if (old.parentT != null)
-                old.parentT.children[old.parentT.children.IndexOf(old)] = r;
+            RectTransform r = new RectTransform { localPosition = old.localPosition, localScale = old.localScale };
             Components.Remove(old);
             AttachTransform(go, r);
             old.destroyed = true;
         }
 
-        internal static void Reparent(Transform t, Transform p, bool worldPositionStays)
+        internal static void Reparent(Transform t, Transform p)
         {
             if (p == t.parentT)
                 return;
             GameObject go = t.go;
-            Vector3 world = t.position;
             bool was = go.ActiveInHierarchy;
             if (t.parentT != null)
                 t.parentT.children.Remove(t);
@@ -218,8 +211,6 @@ namespace UnityEngine
             }
             else
                 go.sceneData?.roots.Add(go);
-            if (worldPositionStays)
-                t.position = world;
             if (was != go.ActiveInHierarchy)
                 Propagate(go, !was);
         }
@@ -245,7 +236,7 @@ namespace UnityEngine
         }
 
         // Runs the recipe, parents and names the copy, and only then wakes its components.
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position)
+        internal static Object Instantiate(Object original, Transform parent, Vector3? position)
         {
             GameObject handle = original as GameObject;
             if (ReferenceEquals(handle, null) || handle.recipe == null)
@@ -257,7 +248,7 @@ namespace UnityEngine
                 root = handle.recipe();
                 root.name = handle.name + "(Clone)";
                 if (parent != null)
-                    Reparent(root.tr, parent, worldPositionStays);
+                    Reparent(root.tr, parent);
                 if (position.HasValue)
                     root.tr.position = position.Value;
             }
@@ -284,19 +275,14 @@ namespace UnityEngine
             return Callbacks[type] = found;
         }
 
-        // The first method of that name with that many parameters (any count when none has it).
+        // The first method of that name with that many parameters.
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
-            MethodInfo any = null;
             for (Type t = type; t != null; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(Declared))
-                    if (m.Name == name)
-                    {
-                        if (m.GetParameters().Length == parameterCount)
-                            return m;
-                        any = any ?? m;
-                    }
-            return any;
+                    if (m.Name == name && m.GetParameters().Length == parameterCount)
+                        return m;
+            return null;
         }
 
         internal static object InvokeRethrow(MethodInfo m, object target, object[] args)
@@ -320,8 +306,7 @@ namespace UnityEngine
                 return;
             try
             {
-                if (InvokeRethrow(m, c, null) is IEnumerator routine)
-                    ((MonoBehaviour) c).StartCoroutine(routine);
+                InvokeRethrow(m, c, null);
             }
             catch (Exception e)
             {
@@ -607,8 +592,6 @@ namespace UnityEngine
             bool nextFrame = Frame > co.waitFrame;
             if (co.wait is WaitForSeconds)
                 return nextFrame && Time.time >= co.waitUntil;
-            if (co.wait is AsyncOperation op)
-                return op.isDone;
             if (co.wait is Coroutine child)
             {
                 // A child that failed or was stopped ends the parent too.

@@ -2,15 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine.Events;
 
 namespace UnityEngine
 {
     internal sealed class SceneData
     {
-        private static int lastHandle;
-        internal readonly int handle = Interlocked.Increment(ref lastHandle);
         internal readonly string name;
         internal readonly List<GameObject> roots = new List<GameObject>();
         internal bool loaded = true;
@@ -69,18 +66,11 @@ namespace UnityEngine.SceneManagement
             this.data = data;
         }
 
-        public int handle => data == null ? 0 : data.handle;
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => isLoaded;
 
         public GameObject[] GetRootGameObjects() =>
             data == null ? new GameObject[0] : data.roots.FindAll(g => !g.destroyed).ToArray();
-
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public override bool Equals(object other) => other is Scene s && s.handle == handle;
-        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager
