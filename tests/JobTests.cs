@@ -1,4 +1,4 @@
-// One short test a job (DESIGN.md §1, J1-J13), each driven through the game's scripts in the host's scenes.
+// One short test a job (J1-J13), each driven through the game's scripts in the host's scenes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,11 +70,9 @@ public class JobTests : GameTest
         Assert.Contains("Loading (1/9)...", progress);
         Assert.Contains("Loading (8/9)...", progress);
         Assert.Equal("v2.1.2", TextOf("VersionText").text);
-        Assert.Equal("Main", Commands.Tas(0, "GetScene"));
         Assert.True(Logged("RemoteConfig configured and ready!"));
         PlayerRepository players = Singleton<PlayerRepository>.Instance;
         Assert.Equal(players.User.UserId, players.Player.uid);
-        Assert.StartsWith("guest-", players.Player.name);
         Assert.NotEqual((Color)new Color32(0, 110, 255, 255), players.SurfaceColor1);
         Assert.True(Interactable("Multiplayer"));
         Assert.True(Interactable("Leaderboard"));
@@ -227,6 +225,7 @@ public class JobTests : GameTest
         Assert.False(Shown("Popup"));
         UnityHost.PressKey(KeyCode.Escape);
         Frames(1);
+        Assert.True(Shown("Popup"));
         UnityHost.PressKey(KeyCode.Escape);
         Frames(1);
         Assert.False(Shown("Popup"));

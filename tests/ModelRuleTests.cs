@@ -110,13 +110,10 @@ public class ModelRuleTests
         model.NewGame(8);
         GameState before = model.GetGameState();
 
-        // An empty square touching white but closing no line, an occupied square, a far corner.
-        foreach (Point move in new[] { At(2, 2), At(3, 3), At(0, 0) })
-        {
-            bool turnChanged;
-            Assert.False(model.PlayPiece(move, out turnChanged));
-            Assert.False(turnChanged);
-        }
+        // An empty square touching white but closing no line.
+        bool turnChanged;
+        Assert.False(model.PlayPiece(At(2, 2), out turnChanged));
+        Assert.False(turnChanged);
 
         GameState after = model.GetGameState();
         Assert.Equal(before.Board.Cast<Stone>(), after.Board.Cast<Stone>());

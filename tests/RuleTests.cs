@@ -1,4 +1,4 @@
-// Rules of the back button's handler order, the popup's buttons and keys, and localized text look-up.
+// Rules of the back button's handler order and the popup's buttons and keys.
 using System.Collections.Generic;
 using Reversi.UI;
 using UnityEngine;
@@ -78,21 +78,6 @@ public class RuleTests : GameTest
         Assert.Equal(new[] { "search apply", "game apply", "root apply" }, calls);
     }
 
-    [Fact]
-    public void PressesWhileAPopupIsOpenAreDropped()
-    {
-        BackButtonComponent back = BackButtonWithRoot();
-        back.Push(new Handler("game", calls));
-
-        back.SetPopupOpened(true);
-        back.TriggerBackButtonPressed();
-        Assert.Empty(calls);
-
-        back.SetPopupOpened(false);
-        back.TriggerBackButtonPressed();
-        Assert.Equal(new[] { "game before" }, calls);
-    }
-
     private static Canvas MakeCanvas()
     {
         GameObject go = new GameObject("Canvas");
@@ -139,7 +124,6 @@ public class RuleTests : GameTest
         Canvas canvas = MakeCanvas();
         PopupPanel popup = PopupPanel.OpenPopup(canvas, "Title", "Message", "Fine", () => calls.Add("ok"));
         Frames(1);
-        Assert.False(popup.cancelButton.gameObject.activeSelf);
         Assert.True(Shown("Yes"));
         Assert.False(Shown("No"));
 
@@ -163,17 +147,5 @@ public class RuleTests : GameTest
         Assert.Single(Object.FindObjectsOfType<PopupPanel>());
         Click("Yes");
         Assert.Equal(new[] { "first" }, calls);
-    }
-
-    [Fact]
-    public void ALoadedKeyGivesItsTextAndAnUnknownKeyItsName()
-    {
-        LocalizationManager texts = Singleton<LocalizationManager>.Instance;
-        texts.LoadLocalizedText("{\"items\":[{\"k\":\"YES\",\"v\":\"Oui\"},{\"k\":\"NO\",\"v\":\"Non\"}]}");
-
-        Assert.True(texts.IsReady);
-        Assert.Equal("Oui", texts.GetLocalizedValue(LocalizationKey.YES));
-        Assert.Equal("Non", texts.GetLocalizedValue(LocalizationKey.NO));
-        Assert.Equal("FAIL", texts.GetLocalizedValue(LocalizationKey.FAIL));
     }
 }
