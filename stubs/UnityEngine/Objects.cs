@@ -142,11 +142,11 @@ namespace UnityEngine
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive, false).ToArray();
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
-        public T GetComponentInChildren<T>(bool includeInactive)
+        // The first on an active object.
+        public T GetComponentInChildren<T>()
         {
-            List<T> found = InChildren<T>(includeInactive, true);
+            List<T> found = InChildren<T>(false, true);
             return found.Count > 0 ? found[0] : default(T);
         }
 
