@@ -14,6 +14,7 @@ public class FindingMatchPopup : MonoBehaviour, IBackButtonApplicable
     void DestroyThis()
     {
         Debug.Log("FindingMatchPopup - DestroyThis()");
+        Singleton<NetworkComponent>.Instance.OnMatchFound -= NetworkComponentInstanceOnMatchFound;
         // Destroy only takes effect at the end of the frame, so deactivating hides the popup at
         // once.
         gameObject.SetActive(false);

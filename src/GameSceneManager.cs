@@ -86,7 +86,7 @@ public abstract class GameSceneManager : MonoBehaviour, IGameSceneManager, IBack
 		TasResult result = TasResultBuilder.Builder()
 			.Put("black", _gameState.BlackStones.ToString())
 			.Put("white", _gameState.WhiteStones.ToString())
-			.Put("myStone", _gameState.CurrentStone.ToString())
+			.Put("myStone", _myStone.ToString())
 			.Put("myTurn", _myTurn ? "true" : "false")
 			.Build();
 

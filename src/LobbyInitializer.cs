@@ -121,7 +121,7 @@ public class LobbyInitializer : MonoBehaviour
         // yet, or if we ask for values that the server doesn't have:
         System.Collections.Generic.Dictionary<string, System.Object> defaults =
           new System.Collections.Generic.Dictionary<string, System.Object>();
-        defaults.Add("server_protocol", "http");
+        defaults.Add("server_protocol", "https");
         defaults.Add("server_host", "203.0.113.10");
         defaults.Add("pvp_port", 59786);
         defaults.Add("support_language", "English");
@@ -244,15 +244,17 @@ public class LobbyInitializer : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         var task = auth.SignInAnonymouslyAsync();
-        while (!task.IsCompleted || task.IsCanceled || task.IsFaulted)
+        while (!task.IsCompleted)
         {
             yield return null;
         }
 
-        var user = task.Result;
+        // A failed or cancelled sign-in leaves no user, and InitializeSignIn then skips the server.
+        var user = task.Status == TaskStatus.RanToCompletion ? task.Result : null;
         Singleton<PlayerRepository>.Instance.User = user;
 
-        Debug.Log("[Debug] FirebaseUser ID:" + user.UserId + " Name:" + user.DisplayName + " Email:" + user.Email + " Photo:" + user.PhotoUrl);
+        if (user != null)
+            Debug.Log("[Debug] FirebaseUser ID:" + user.UserId + " Name:" + user.DisplayName + " Email:" + user.Email + " Photo:" + user.PhotoUrl);
 
         StartCoroutine(corutines.Dequeue());
     }
@@ -266,12 +268,12 @@ public class LobbyInitializer : MonoBehaviour
         if (Singleton<PlayerRepository>.Instance.User != null)
         {
             var tokenTask = Singleton<PlayerRepository>.Instance.User.TokenAsync(false);
-            while (!tokenTask.IsCompleted || tokenTask.IsCanceled || tokenTask.IsFaulted)
+            while (!tokenTask.IsCompleted)
             {
                 yield return null;
             }
             string timeZone = System.TimeZone.CurrentTimeZone.StandardName;
-            Singleton<PlayerRepository>.Instance.Token = tokenTask.Result;
+            Singleton<PlayerRepository>.Instance.Token = tokenTask.Status == TaskStatus.RanToCompletion ? tokenTask.Result : null;
             Debug.Log("[Debug] FirebaseUser Token received:" + (Singleton<PlayerRepository>.Instance.Token != null));
             if (Singleton<PlayerRepository>.Instance.Token != null)
             {
@@ -296,6 +298,7 @@ public class LobbyInitializer : MonoBehaviour
                 {
                     Debug.Log("[Debug] www error : " + www.error);
                 }
+                www.Dispose();
             }
         }
         StartCoroutine(corutines.Dequeue());
@@ -343,6 +346,12 @@ public class LobbyInitializer : MonoBehaviour
         currentStep += step;
         progressText.text = string.Format("Loading ({0}/{1})...", currentStep * totalStep, totalStep);
         _progressBar.fillAmount = currentStep;
+    }
+
+    void OnDestroy()
+    {
+        Firebase.Messaging.FirebaseMessaging.TokenReceived -= OnFirebaseMessagingTokenReceived;
+        Firebase.Messaging.FirebaseMessaging.MessageReceived -= OnFirebaseMessagingMessageReceived;
     }
 
     public void OnFirebaseMessagingTokenReceived(object sender, TokenReceivedEventArgs token)

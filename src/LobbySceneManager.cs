@@ -87,12 +87,14 @@ public class LobbySceneManager : MonoBehaviour, IBackButtonApplicable {
             Debug.Log("Already finding a match...");
             return;
         }
-        // The += handlers are added on every call that passes the IsFindingMatch check, so
-        // repeated clicks can stack duplicate callbacks. OnDisconnected is assigned, so it only
-        // ever holds one handler.
+        // Each handler is removed before it is added, so repeated clicks leave one of each.
+        // OnDisconnected is assigned, so it only ever holds one handler.
+        Singleton<NetworkComponent>.Instance.OnMatchFound -= NetworkComponent_OnMatchFound;
         Singleton<NetworkComponent>.Instance.OnMatchFound += NetworkComponent_OnMatchFound;
+        Singleton<NetworkComponent>.Instance.OnMatchWait -= NetworkComponent_OnMatchWait;
         Singleton<NetworkComponent>.Instance.OnMatchWait += NetworkComponent_OnMatchWait;
         Singleton<NetworkComponent>.Instance.OnDisconnected = NetworkComponent_OnDisconnect;
+        Singleton<NetworkComponent>.Instance.OnConnected -= NetworkComponent_OnConnected;
         Singleton<NetworkComponent>.Instance.OnConnected += NetworkComponent_OnConnected;
         // The host comes from Remote Config on each click, so a fetched value applies to the next
         // connect attempt.

@@ -7,8 +7,9 @@ public class ReversiGameEvaluator
 	private static readonly Random _random = new Random();
 
 	/// <summary>
-	/// Picks one of the equally best-scored moves at random. goodMove becomes default (0,0) when no
-	/// move exists, since a single pass evaluation is produced.
+	/// Picks one of the equally best-scored moves at random. goodMove becomes default (0,0) when the
+	/// side to move has no move, since a single pass evaluation is produced; the game must not be
+	/// over.
 	/// </summary>
 	public static void Evaluate(GameState state, int searchDepth, ref Point goodMove)
 	{
@@ -40,7 +41,13 @@ public class ReversiGameEvaluator
 
 		if (!validMoveSpaces.Any())
 		{
-			yield return getEval(default(Point));
+			// A pass puts no stone: the opponent moves again on the same board, and its best score,
+			// negated, is the pass's score.
+			yield return new Evaluation
+				{
+					Point = default(Point),
+					Score = -GetMoveEvaluations(boardSize, board, GetOpponentStone(currentStone), searchDepth, -maxSoFar).Max(evaluation => evaluation.Score)
+				};
 			yield break;
 		}
 
@@ -80,7 +87,7 @@ public class ReversiGameEvaluator
 					// leaves room for the added terms without overflow.
 					temp = int.MaxValue / 2;
 				}
-				else
+				else if (count < 0)
 				{
 					temp = -(int.MaxValue / 2);
 				}

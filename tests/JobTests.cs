@@ -166,6 +166,7 @@ public class JobTests : GameTest
         Assert.True(RunUntil(() => CountLogged("StartNewGame") == 2 && FirstHint() != null, 10, 0.02f));
         Assert.Equal(2, Count('B'));
         Assert.Equal(2, Count('W'));
+        Assert.False(Singleton<BackButtonComponent>.Instance.HasUniqueBackButton());
     }
 
     [Fact]
@@ -187,6 +188,12 @@ public class JobTests : GameTest
         Assert.False(Shown("CancelMatch"));
         Assert.False(Singleton<NetworkComponent>.Instance.IsFindingMatch);
         Assert.False(Shown("Popup"));
+
+        // The server still answers: the game opens once, and the closed popups are not called.
+        Assert.True(RunUntil(() => InGame("MultiplayerGame"), 10, 0.02f));
+        Frames(10, 0.02f);
+        Assert.Equal(2, SceneManager.sceneCount);
+        Assert.False(Logged("has been destroyed"));
     }
 
     [Fact]

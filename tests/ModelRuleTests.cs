@@ -172,13 +172,23 @@ public class ModelRuleTests
         Assert.Empty(state.ValidMoves);
     }
 
+    /// <summary>
+    /// The computer's choice for black, searching the given depth on a board from strings.
+    /// </summary>
+    private static Point BlackChoice(int depth, params string[] rows)
+    {
+        Point move = At(-1, -1);
+        ReversiGameEvaluator.Evaluate(new GameState { CurrentStone = Stone.BLACK, Board = Parse(rows) }, depth, ref move);
+        return move;
+    }
+
     [Fact]
     public void AtDepthOneTheComputerTakesTheCorner()
     {
         // Black can take corner (0,0) (flipping (0,1)) or edge square (7,2) (flipping (7,3)).
         // Counted by the evaluator's weights the edge scores 51 and the corner 35 + 24 = 59, so
         // only the corner's own value makes it the choice.
-        GameState state = new GameState { CurrentStone = Stone.BLACK, Board = Parse(
+        Assert.Equal(At(0, 0), BlackChoice(1,
             ".WB.....",
             "........",
             "........",
@@ -186,12 +196,7 @@ public class ModelRuleTests
             "........",
             "........",
             "........",
-            "...WB...") };
-        Point move = At(-1, -1);
-
-        ReversiGameEvaluator.Evaluate(state, 1, ref move);
-
-        Assert.Equal(At(0, 0), move);
+            "...WB..."));
     }
 
     [Fact]
@@ -199,16 +204,26 @@ public class ModelRuleTests
     {
         // (1,1) takes both white stones and ends the game won, though it lands on squares the
         // weights punish (-42 against 4 for (0,2) or (2,0), which leave a white stone).
-        GameState state = new GameState { CurrentStone = Stone.BLACK, Board = Parse(
+        Assert.Equal(At(1, 1), BlackChoice(1,
             "........",
             "..WB....",
             ".WB.....",
-            ".B......") };
-        Point move = At(-1, -1);
+            ".B......"));
+    }
 
-        ReversiGameEvaluator.Evaluate(state, 1, ref move);
-
-        Assert.Equal(At(1, 1), move);
+    [Fact]
+    public void APassInTheSearchPutsNoStone()
+    {
+        // (6,5) leaves white without a move, so black moves twice; (2,5) lets white take (6,3)
+        // back. Scoring white's pass as a white stone on corner (0,0) turned the choice around.
+        Assert.Equal(At(6, 5), BlackChoice(2,
+            ".......B",
+            "......W.",
+            "........",
+            "........",
+            "........",
+            "........",
+            "...BW..."));
     }
 
     [Fact]

@@ -130,7 +130,7 @@ public class RuleTests : GameTest
         UnityHost.PressKey(KeyCode.Escape);
         Frames(1);
 
-        Assert.False(popup.gameObject.activeSelf);
+        Assert.True(popup == null);
         Assert.Empty(calls);
     }
 

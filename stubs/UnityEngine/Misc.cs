@@ -135,7 +135,7 @@ namespace UnityEngine
     }
 
     // Sends the request for real on another thread; isDone turns true once the answer or failure is in.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient Client = new HttpClient();
         private volatile bool done;
@@ -151,6 +151,11 @@ namespace UnityEngine
         public string error => done ? errorText : null;
         public string text => done ? body : string.Empty;
         public override bool keepWaiting => !done;
+
+        // The request holds nothing native here, so there is nothing to release.
+        public void Dispose()
+        {
+        }
 
         // Content-Type goes on the content; Content-Length is computed by HttpClient, not copied.
         private async Task Send(string url, byte[] postData, Dictionary<string, string> headers)

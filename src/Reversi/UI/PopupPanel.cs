@@ -20,9 +20,11 @@ namespace Reversi.UI
         {
             Debug.Log("[DEBUG] Popup Awake");
             // FindObjectsOfType counts only active objects, so a new popup removes itself while
-            // another is showing. Destroy only runs at the end of the frame.
+            // another is showing. Destroy only runs at the end of the frame; disabled now, it never
+            // runs OnEnable or OnDisable, so the popup-opened flag stays with the one showing.
             if (FindObjectsOfType(GetType()).Length > 1)
             {
+                enabled = false;
                 Destroy(gameObject);
             }
         }
@@ -194,6 +196,7 @@ namespace Reversi.UI
         {
             Singleton<BackButtonComponent>.Instance.SetPopupOpened(false);
             Hide();
+            Destroy(gameObject);
         }
 
         public bool CloasePopupByBackButton()
