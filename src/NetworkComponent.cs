@@ -49,19 +49,22 @@ public class NetworkComponent : Singleton<NetworkComponent>
 
     public void Connect(String host)
     {
-		// Closes any earlier socket first so that only one connection is ever live.
+		// Closes any earlier socket first so that only one connection is ever live. The field is
+		// cleared before the close, so the old socket's failing callbacks find it no longer live.
 		if (client != null) {
-			client.Close ();
+			Socket previous = client;
 			client = null;
+			previous.Close ();
 		}
 
 		client = new Socket ( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
         try
         {
             Debug.Log("[Debug] Connecting to " + host + ":" + FirebaseRemoteConfig.GetValue("pvp_port").StringValue);
-            // Uses the first resolved address only; the port comes from the remote config key
-            // "pvp_port". A resolve or connect error thrown here is reported as a disconnect.
-            client.BeginConnect(new IPEndPoint(Dns.GetHostEntry(host).AddressList[0],Convert.ToInt32(FirebaseRemoteConfig.GetValue("pvp_port").LongValue)), OnConnect, client);
+            // Uses the first resolved IPv4 address only, as the socket is IPv4; the port comes from
+            // the remote config key "pvp_port". A resolve or connect error thrown here is reported
+            // as a disconnect.
+            client.BeginConnect(new IPEndPoint(Array.Find(Dns.GetHostEntry(host).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork),Convert.ToInt32(FirebaseRemoteConfig.GetValue("pvp_port").LongValue)), OnConnect, client);
         }
         catch (Exception e)
         {
@@ -90,12 +93,17 @@ public class NetworkComponent : Singleton<NetworkComponent>
         System.Buffer.BlockCopy(header, 0, bytes, 0, header.Length);
         System.Buffer.BlockCopy(data, 0, bytes, header.Length, data.Length);
         
-        _toWrite.Enqueue(bytes);
-        // Only starts a write chain when none is running; a running chain picks up queued frames
-        // itself in WriteNext.
-        if (!isWriting)
+        // The queue's lock is held from here through WriteNext's check, which the write chain
+        // also runs on the socket's callback thread.
+        lock (_toWrite)
         {
-            WriteNext();
+            _toWrite.Enqueue(bytes);
+            // Only starts a write chain when none is running; a running chain picks up queued
+            // frames itself in WriteNext.
+            if (!isWriting)
+            {
+                WriteNext();
+            }
         }
     }
 
@@ -104,8 +112,9 @@ public class NetworkComponent : Singleton<NetworkComponent>
         Debug.Log("[Debug] Socket Close...");
         if (client != null)
         {
-            client.Close();
+            Socket closing = client;
             client = null;
+            closing.Close();
         }
         OnDisconnect();
     }
@@ -119,7 +128,16 @@ public class NetworkComponent : Singleton<NetworkComponent>
         Socket sock = (Socket) ar.AsyncState;
 
         // EndConnect throws here if the connection failed, before any state is set.
-        sock.EndConnect(ar);
+        try
+        {
+            sock.EndConnect(ar);
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarning(e.Message);
+            CloseIfLive(sock);
+            return;
+        }
         isConnected = true;
         if (OnConnected != null)
 		{
@@ -157,7 +175,10 @@ public class NetworkComponent : Singleton<NetworkComponent>
             {
 				ReadStateObject readState = (ReadStateObject) ar.AsyncState;
 				Socket workSocket = readState.workSocket;
-				int bytesRead = workSocket.EndReceive(ar);
+				int bytesRead = this.EndReceive(workSocket, ar);
+				if (bytesRead < 0) {
+					return;
+				}
 				// Zero bytes means the peer closed the connection.
 				if (bytesRead <= 0) {
 					Debug.LogWarning("[Error] bytes read less than zero");
@@ -218,7 +239,11 @@ public class NetworkComponent : Singleton<NetworkComponent>
 			{
 				ReadStateObject readState = (ReadStateObject)ar.AsyncState;
 				Socket workSocket = readState.workSocket;
-				int bytesRead = workSocket.EndReceive(ar);
+				int bytesRead = this.EndReceive(workSocket, ar);
+				if (bytesRead < 0)
+				{
+					return;
+				}
 				if (bytesRead <= 0)
 				{
 					Debug.LogWarning("[Error] bytes read less than zero");
@@ -261,6 +286,35 @@ public class NetworkComponent : Singleton<NetworkComponent>
     }
 
     /// <summary>
+    /// Ends a receive; -1 when it failed, after CloseIfLive.
+    /// </summary>
+    private int EndReceive(Socket workSocket, IAsyncResult ar)
+    {
+        try
+        {
+            return workSocket.EndReceive(ar);
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarning("[Exception] Connection close while receiving due to " + e.Message);
+            CloseIfLive(workSocket);
+            return -1;
+        }
+    }
+
+    /// <summary>
+    /// A failure on the live socket closes it and reports the disconnect. A socket that Connect or
+    /// Close has already let go was closed there, and its failure is only the end of its callbacks.
+    /// </summary>
+    private void CloseIfLive(Socket sock)
+    {
+        if (sock == client)
+        {
+            Close();
+        }
+    }
+
+    /// <summary>
     /// Clears every one-shot match and game listener so that a later connection starts with none
     /// registered; OnConnected and OnDisconnected stay set.
     /// </summary>
@@ -270,6 +324,10 @@ public class NetworkComponent : Singleton<NetworkComponent>
         isFindingMatch = false;
 		isConnected = false;
 		isWriting = false;
+		// Frames still queued belonged to this connection and are not sent on the next one.
+		lock (_toWrite) {
+			_toWrite.Clear();
+		}
 
         OnMatchFound = null;
         OnMatchWait = null;
@@ -311,15 +369,19 @@ public class NetworkComponent : Singleton<NetworkComponent>
     /// </summary>
     private void WriteNext()
     {
-        if (_toWrite.Count == 0)
+        byte[] bytes;
+        lock (_toWrite)
         {
-            isWriting = false;
-            return;
-        }
+            if (_toWrite.Count == 0)
+            {
+                isWriting = false;
+                return;
+            }
 
-        isWriting = true;
-        
-        byte[] bytes = _toWrite.Dequeue();
+            isWriting = true;
+            
+            bytes = _toWrite.Dequeue();
+        }
         WriteStateObject state = new WriteStateObject();
         state.workSocket = client;
         state.buffer = bytes;

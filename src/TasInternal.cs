@@ -220,10 +220,12 @@ public sealed class TasInternal
 		else if (receiver.GetType().Equals(typeof(TasMessageReceiver)))
 		{
 			this.syncReceiverDic[name] = (receiver as TasMessageReceiver);
+			return true;
 		}
 		else if (receiver.GetType().Equals(typeof(TasAsyncMessageReceiver)))
 		{
 			this.asyncReceiverDic[name] = (receiver as TasAsyncMessageReceiver);
+			return true;
 		}
 		else
 		{

@@ -265,24 +265,49 @@ public class TasMainThreadDispatcher : Singleton<TasMainThreadDispatcher>
         // The key is added before the first yield, so a running check handled right after this
         // message already sees it as running.
         AddRunningActionKey(key);
-        yield return StartCoroutine(receiver(key, parameter));
+        string failure = null;
+        yield return StartCoroutine(RunCatching(() => receiver(key, parameter), message => failure = message));
 
-        // Sent only when the inner coroutine completes; an exception inside it ends this wrapper
-        // too, so no result is sent and the key stays in the list.
-        TasInternal.GetInstance().SendCoroutineProcessResult(true, key, "coroutine is finishied succesfully");
+        // Sent when the inner coroutine completes or throws; an exception's message is the result.
+        TasInternal.GetInstance().SendCoroutineProcessResult(true, key, failure ?? "coroutine is finishied succesfully");
 
         RemoveRunningActionKey(key);
     }
 
     IEnumerator WrapCoroutine(MethodInfo methodInfo, TasMessageHandler handler, long key, string parameter) {
         AddRunningActionKey(key);
-        // The reflected method must take (long, string) and return IEnumerator, otherwise this
-        // throws inside the coroutine and not in the caller's try block.
-        yield return StartCoroutine((IEnumerator) methodInfo.Invoke(handler, new object[] { key, parameter }));
+        // The reflected method must take (long, string) and return IEnumerator, otherwise the
+        // failure is sent as this action's result.
+        string failure = null;
+        yield return StartCoroutine(RunCatching(() => (IEnumerator) methodInfo.Invoke(handler, new object[] { key, parameter }), message => failure = message));
 
-        TasInternal.GetInstance().SendCoroutineProcessResult(true, key, "coroutine is finishied succesfully");
+        TasInternal.GetInstance().SendCoroutineProcessResult(true, key, failure ?? "coroutine is finishied succesfully");
         
         RemoveRunningActionKey(key);
+    }
+
+    /// <summary>
+    /// Starts and steps the routine here, so an exception in it ends only this iterator and its
+    /// message goes to failed.
+    /// </summary>
+    IEnumerator RunCatching(Func<IEnumerator> start, Action<string> failed) {
+        IEnumerator routine;
+        try {
+            routine = start();
+        } catch (Exception e) {
+            failed(e.GetBaseException().Message);
+            yield break;
+        }
+        while (true) {
+            try {
+                if (!routine.MoveNext())
+                    yield break;
+            } catch (Exception e) {
+                failed(e.GetBaseException().Message);
+                yield break;
+            }
+            yield return routine.Current;
+        }
     }
 
     private void AddRunningActionKey(long key) {

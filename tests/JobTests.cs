@@ -1,7 +1,9 @@
 // One short test a job (J1-J13), each driven through the game's scripts in the host's scenes.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Firebase.Messaging;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -193,7 +195,7 @@ public class JobTests : GameTest
         Assert.True(RunUntil(() => InGame("MultiplayerGame"), 10, 0.02f));
         Frames(10, 0.02f);
         Assert.Equal(2, SceneManager.sceneCount);
-        Assert.False(Logged("has been destroyed"));
+        Assert.False(Logged("Exception: "));
     }
 
     [Fact]
@@ -306,6 +308,23 @@ public class JobTests : GameTest
 
         Assert.Contains("\"code\":1", Commands.Tas(3, "noSuchAction"));
         Assert.Equal("False", Commands.Tas(4, "running"));
+
+        // Registering says so, and an async receiver that throws still ends with a result.
+        Assert.True(TasSDK.RegisterReceiver("probe", parameters => TasResult.SUCCESS));
+        Assert.True(TasInternal.GetInstance().RegisterDelegate<TasAsyncMessageReceiver>("failing", Failing));
+        Task<string> started = TasService.Request(3, "failing", key: 7);
+        Assert.True(RunUntil(() => started.IsCompleted && Logged("[TAS] async result"), 5));
+        Assert.Contains("\"code\":0", started.Result);
+        Assert.True(Logged("the receiver failed"));
+        Task<string> running = TasService.Request(4, "running", key: 7);
+        Assert.True(RunUntil(() => running.IsCompleted, 5));
+        Assert.Equal("False", running.Result);
+    }
+
+    private static IEnumerator Failing(long key, string parameters)
+    {
+        yield return null;
+        throw new InvalidOperationException("the receiver failed");
     }
 
     [Fact]
