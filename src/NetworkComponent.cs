@@ -127,15 +127,9 @@ public class NetworkComponent : Singleton<NetworkComponent>
         // Connect was called again.
         Socket sock = (Socket) ar.AsyncState;
 
-        // EndConnect throws here if the connection failed, before any state is set.
-        try
+        // EndConnect throws if the connection failed, and End reports it before any state is set.
+        if (End(sock, () => { sock.EndConnect(ar); return 0; }, "connecting") < 0)
         {
-            sock.EndConnect(ar);
-        }
-        catch (Exception e)
-        {
-            Debug.LogWarning(e.Message);
-            CloseIfLive(sock);
             return;
         }
         isConnected = true;
@@ -175,7 +169,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
             {
 				ReadStateObject readState = (ReadStateObject) ar.AsyncState;
 				Socket workSocket = readState.workSocket;
-				int bytesRead = this.EndReceive(workSocket, ar);
+				int bytesRead = this.End(workSocket, () => workSocket.EndReceive(ar), "reading");
 				if (bytesRead < 0) {
 					return;
 				}
@@ -223,7 +217,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
         catch (Exception e)
         {
             Debug.LogWarning("[Exception] Connection close while reading header due to " + e.Message);
-            Close();
+            CloseIfLive(state.workSocket);
         }
     }
 
@@ -239,7 +233,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
 			{
 				ReadStateObject readState = (ReadStateObject)ar.AsyncState;
 				Socket workSocket = readState.workSocket;
-				int bytesRead = this.EndReceive(workSocket, ar);
+				int bytesRead = this.End(workSocket, () => workSocket.EndReceive(ar), "reading");
 				if (bytesRead < 0)
 				{
 					return;
@@ -281,23 +275,23 @@ public class NetworkComponent : Singleton<NetworkComponent>
         }
         catch (Exception e) {
 			Debug.LogWarning("[Exception] Connection close while reading payload due to " + e.Message);
-            this.Close();
+            this.CloseIfLive(state.workSocket);
         }
     }
 
     /// <summary>
-    /// Ends a receive; -1 when it failed, after CloseIfLive.
+    /// Runs a socket's End call and returns its count; -1 when it threw, after CloseIfLive.
     /// </summary>
-    private int EndReceive(Socket workSocket, IAsyncResult ar)
+    private int End(Socket sock, Func<int> end, string doing)
     {
         try
         {
-            return workSocket.EndReceive(ar);
+            return end();
         }
         catch (Exception e)
         {
-            Debug.LogWarning("[Exception] Connection close while receiving due to " + e.Message);
-            CloseIfLive(workSocket);
+            Debug.LogWarning("[Exception] Connection close while " + doing + " due to " + e.Message);
+            CloseIfLive(sock);
             return -1;
         }
     }
@@ -402,7 +396,11 @@ public class NetworkComponent : Singleton<NetworkComponent>
     {
         WriteStateObject state = (WriteStateObject) ar.AsyncState;
         Socket handler = state.workSocket;
-        int bytesSent = handler.EndSend(ar);
+        int bytesSent = End(handler, () => handler.EndSend(ar), "writing");
+        if (bytesSent < 0)
+        {
+            return;
+        }
         Debug.Log("[Debug] OnSendCompleted bytesSent:"+bytesSent);
         if (bytesSent > 0)
         {
@@ -419,7 +417,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
                 catch (Exception e)
                 {
                     Debug.LogWarning("[Exception] Connection close while writing due to " + e.Message);
-                    Close();
+                    CloseIfLive(handler);
                 }
             }
             else {
