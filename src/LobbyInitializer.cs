@@ -254,7 +254,9 @@ public class LobbyInitializer : MonoBehaviour
         Singleton<PlayerRepository>.Instance.User = user;
 
         if (user != null)
+        {
             Debug.Log("[Debug] FirebaseUser ID:" + user.UserId + " Name:" + user.DisplayName + " Email:" + user.Email + " Photo:" + user.PhotoUrl);
+        }
 
         StartCoroutine(corutines.Dequeue());
     }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 using UnityEngine;
 using Firebase.RemoteConfig;
@@ -302,9 +303,11 @@ public class NetworkComponent : Singleton<NetworkComponent>
     /// </summary>
     private void CloseIfLive(Socket sock)
     {
-        if (sock == client)
+        // The check and the clear are one step, so a Connect on the main thread can't come between.
+        if (Interlocked.CompareExchange(ref client, null, sock) == sock)
         {
-            Close();
+            sock.Close();
+            OnDisconnect();
         }
     }
 

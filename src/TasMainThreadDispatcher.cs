@@ -294,15 +294,20 @@ public class TasMainThreadDispatcher : Singleton<TasMainThreadDispatcher>
         IEnumerator routine;
         try {
             routine = start();
-        } catch (Exception e) {
+        }
+        catch(Exception e)
+        {
             failed(e.GetBaseException().Message);
             yield break;
         }
         while (true) {
             try {
-                if (!routine.MoveNext())
+                if (!routine.MoveNext()) {
                     yield break;
-            } catch (Exception e) {
+                }
+            }
+            catch(Exception e)
+            {
                 failed(e.GetBaseException().Message);
                 yield break;
             }
