@@ -291,17 +291,10 @@ public class TasMainThreadDispatcher : Singleton<TasMainThreadDispatcher>
     /// message goes to failed.
     /// </summary>
     IEnumerator RunCatching(Func<IEnumerator> start, Action<string> failed) {
-        IEnumerator routine;
-        try {
-            routine = start();
-        }
-        catch(Exception e)
-        {
-            failed(e.GetBaseException().Message);
-            yield break;
-        }
+        IEnumerator routine = null;
         while (true) {
             try {
+                routine = routine ?? start();
                 if (!routine.MoveNext()) {
                     yield break;
                 }
