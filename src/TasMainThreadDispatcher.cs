@@ -66,19 +66,19 @@ public class TasMainThreadDispatcher : Singleton<TasMainThreadDispatcher>
         string result = string.Empty;
         switch (tasMessage.messageType)
         {
-            case 0: //TasSdk message
+            case Constants.TAS_SDK_MESSAGE: //TasSdk message
                 result = ProcessTasSDKMessage(tasMessage);
                 break;
-            case 2: //TasDynamicSdk message
+            case Constants.TAS_DYNAMIC_SDK_MESSAGE: //TasDynamicSdk message
                 result = ProcessTasDynamicSDKMessage(tasMessage);
                 break;
-            case 1: // SyncCustomAction
+            case Constants.TAS_CUSTOM_SYNC_MESSAGE: // SyncCustomAction
                 result = ProcessTasCustomMessage(tasMessage);
                 break;
-            case 3: //AsyncCustomAction
+            case Constants.TAS_CUSTOM_ASYNC_MESSAGE: //AsyncCustomAction
                 result = ProcessTasCustomAsyncMessage(tasMessage);
                 break;
-            case 4: //Check AsyncCustomScript Running
+            case Constants.TAS_CUSTOM_ASYNC_HEALTH_CHECK_MESSAGE: //Check AsyncCustomScript Running
                 // The reply is the bool as text, "True" or "False", and it only reflects keys
                 // still inside WrapCoroutine.
                 result = IsAsyncActionRunning(tasMessage.key).ToString();
