@@ -92,7 +92,7 @@ public sealed class TasInternal
 		{
 			return false;
 		}
-		bool flag;
+		bool initialized;
 		lock (TasInternal.sync)
 		{
 			if (!this.isInitialized)
@@ -106,27 +106,23 @@ public sealed class TasInternal
 						this.tasMessageHandler = new TasMessageHandler();
 						this.RegisterDeclaredMethods();
 					}
-					AndroidJavaObject @static = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
-					flag = this.TasClass.CallStatic<bool>("initialize", new object[]
-					{
-						@static,
-						new TasSdkMessageHandler()
-					});
-					this.isInitialized = flag;
-					UnityEngine.Debug.Log("[TAS SDK] Init Result : " + flag);
+					AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+					initialized = this.TasClass.CallStatic<bool>("initialize", currentActivity, new TasSdkMessageHandler());
+					this.isInitialized = initialized;
+					UnityEngine.Debug.Log("[TAS SDK] Init Result : " + initialized);
 				}
 				catch
 				{
 					UnityEngine.Debug.Log("[TAS SDK] Can't find Tas SDK on Android. Stop Initializing");
-					flag = false;
+					initialized = false;
 				}
 			}
 			else
 			{
-				flag = true;
+				initialized = true;
 			}
 		}
-		return flag;
+		return initialized;
 	}
 
 	public void RegisterDeclaredMethods()
@@ -139,9 +135,9 @@ public sealed class TasInternal
 			object[] customAttributes = methodInfo.GetCustomAttributes(true);
 			// Matches the attribute type exactly, so a type derived from TasCustomAPI is not
 			// picked up.
-			foreach (object obj in Enumerable.Where<object>(customAttributes, (object item) => item.GetType().Equals(typeof(TasCustomAPI))))
+			foreach (object attribute in customAttributes.Where(item => item.GetType().Equals(typeof(TasCustomAPI))))
 			{
-				TasCustomAPI tasCustomAPI = (TasCustomAPI)obj;
+				TasCustomAPI tasCustomAPI = (TasCustomAPI)attribute;
 				string methodName = tasCustomAPI.MethodName;
 				if (string.IsNullOrEmpty(methodName))
 				{
@@ -158,12 +154,7 @@ public sealed class TasInternal
 						}
 						else
 						{
-							UnityEngine.Debug.Log(string.Concat(new string[]
-							{
-								"[TAS SDK] Declared method(",
-								methodInfo.Name,
-								") is not registerd. already exist method with same name."
-							}));
+							UnityEngine.Debug.Log("[TAS SDK] Declared method(" + methodInfo.Name + ") is not registerd. already exist method with same name.");
 						}
 					}
 					else
@@ -182,12 +173,7 @@ public sealed class TasInternal
 						}
 						else
 						{
-							UnityEngine.Debug.Log(string.Concat(new string[]
-							{
-								"[TAS SDK] Declared method(",
-								methodInfo.Name,
-								") is not registerd. already exist method with same name. "
-							}));
+							UnityEngine.Debug.Log("[TAS SDK] Declared method(" + methodInfo.Name + ") is not registerd. already exist method with same name. ");
 						}
 					}
 					else
@@ -348,14 +334,10 @@ public sealed class TasInternal
 	public void SendCoroutineProcessResult(bool isFinish, long key, string executionResult)
 	{
 		// The finish flag and key travel inside the JSON payload sent to the native side.
-		TasAsyncResult obj = new TasAsyncResult(isFinish, key, executionResult);
-		AndroidJavaClass tasClass = TasInternal.GetInstance().TasClass;
+		TasAsyncResult asyncResult = new TasAsyncResult(isFinish, key, executionResult);
 		if (this.TasClass != null)
 		{
-			this.TasClass.CallStatic("sendAsyncMessage", new object[]
-			{
-				JsonMapper.ToJson(obj)
-			});
+			this.TasClass.CallStatic("sendAsyncMessage", JsonMapper.ToJson(asyncResult));
 		}
 		else
 		{
@@ -369,11 +351,7 @@ public sealed class TasInternal
 		// Without the native class, the message is dropped silently.
 		if (this.TasClass != null)
 		{
-			this.TasClass.CallStatic("sendMessage", new object[]
-			{
-				messageId,
-				result
-			});
+			this.TasClass.CallStatic("sendMessage", messageId, result);
 		}
 	}
 }
