@@ -138,7 +138,6 @@ public class NetworkComponent : Singleton<NetworkComponent>
 		{
 			ExecuteOnMainThread.Enqueue(() => {
 				OnConnected();
-				return;
 			});
 			
 		}
@@ -166,7 +165,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
     {
         try
         {
-			state.workSocket.BeginReceive(state.header, offset, 3 - offset, 0, ar =>
+			state.workSocket.BeginReceive(state.header, offset, ReadStateObject.HeaderSize - offset, 0, ar =>
             {
 				ReadStateObject readState = (ReadStateObject) ar.AsyncState;
 				Socket workSocket = readState.workSocket;
@@ -182,7 +181,7 @@ public class NetworkComponent : Singleton<NetworkComponent>
 				}
 
 				int headerRead = readState.headerRead += bytesRead;
-				if (headerRead < 3) {
+				if (headerRead < ReadStateObject.HeaderSize) {
 					this.ReadHeader (readState, headerRead);
 					return;
 				}
@@ -334,7 +333,6 @@ public class NetworkComponent : Singleton<NetworkComponent>
 		if (OnDisconnected != null) {
 			ExecuteOnMainThread.Enqueue(() => {
 				OnDisconnected();
-				return;
 			});
 		}
         
@@ -461,29 +459,29 @@ public class NetworkComponent : Singleton<NetworkComponent>
             for (int j = 0; j < binaryValue.Length; j += 2)
             {
                 string binStone = binaryValue.Substring(j, 2);
-                int tempI = (i / 2);
-                int tempJ = (j / 2);
+                int row = (i / 2);
+                int column = (j / 2);
 
                 if (i % 2 == 1)
                 {
-                    tempJ += 4;
+                    column += 4;
                 }
 
                 if (binStone.Equals("00"))
                 {
-                    board[tempI, tempJ] = Stone.NONE;
+                    board[row, column] = Stone.NONE;
                 }
                 else if (binStone.Equals("01"))
                 {
-                    board[tempI, tempJ] = Stone.BLACK;
+                    board[row, column] = Stone.BLACK;
                 }
                 else if (binStone.Equals("10"))
                 {
-                    board[tempI, tempJ] = Stone.WHITE;
+                    board[row, column] = Stone.WHITE;
                 }
                 else
                 {
-                    board[tempI, tempJ] = Stone.VALID_SIGN;
+                    board[row, column] = Stone.VALID_SIGN;
                 }
 
             }
