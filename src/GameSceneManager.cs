@@ -69,10 +69,10 @@ public abstract class GameSceneManager : MonoBehaviour, IGameSceneManager, IBack
 		// 현재 사용자의 턴이고, 놓을 수 있는 곳이 있다면 
 		if (_myTurn && _gameState.ValidMoves.Count > 0)
 		{
-			var moves = _gameState.ValidMoves[0];
+			var firstMove = _gameState.ValidMoves[0];
 			// Item1 becomes X, the row index, matching Board[X, Y] and GetPositionX.
 			Point move = new Point
-				{X = moves.Item1, Y = moves.Item2};
+				{X = firstMove.Item1, Y = firstMove.Item2};
 			PutDownStone(move);
 			return TasResult.SUCCESS;
 		}
@@ -171,7 +171,6 @@ public abstract class GameSceneManager : MonoBehaviour, IGameSceneManager, IBack
 				// The lambda captures this iteration's surface, so each button reports its own
 				// square.
 				surface.GetComponent<Button>().onClick.AddListener(delegate () { PutDown(surface.transform); });
-				;
 
 				if ((i + j) % 2 == 0)
 				{

@@ -144,7 +144,7 @@ public class LobbySceneManager : MonoBehaviour, IBackButtonApplicable {
     }
 
     public void NetworkComponent_OnMatchWait() {
-		GameObject popup = Instantiate(Resources.Load("MatchFindingPopup") as GameObject, _canvas.transform, false) as GameObject;
+		Instantiate(Resources.Load("MatchFindingPopup") as GameObject, _canvas.transform, false);
 	}
 
     public void NetworkComponent_OnMatchFound(Stone[,] board, bool myTurn, com.obvovan.reversi.protocol.Player me, com.obvovan.reversi.protocol.Player opponent) {

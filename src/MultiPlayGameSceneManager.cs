@@ -92,7 +92,7 @@ public class MultiPlayGameSceneManager : GameSceneManager
     {
         if(Singleton<NetworkComponent>.Instance.IsFindingMatch)
         {
-            var go = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("MatchFindingPopup") as UnityEngine.GameObject, this._canvas.transform, false);
+            UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("MatchFindingPopup") as UnityEngine.GameObject, this._canvas.transform, false);
         }
     }
 
@@ -348,8 +348,7 @@ public class MultiPlayGameSceneManager : GameSceneManager
                 // The integer Range overload excludes its upper bound, so the index always falls
                 // inside the list.
                 var validMove = _gameState.ValidMoves[UnityEngine.Random.Range(0, _gameState.ValidMoves.Count)];
-                Point point;
-                point = new Point();
+                Point point = new Point();
                 point.X = validMove.Item1;
                 point.Y = validMove.Item2;
                 this.PutDown(point);
