@@ -77,7 +77,7 @@ public class ReversiGameEvaluator
 		// Depth counts plies; depth 1 scores the position right after this move.
 		if (--searchDepth == 0 || gameover)
 		{
-			var temp = 0;
+			var gameOverValue = 0;
 			if (gameover)
 			{
 				
@@ -85,16 +85,16 @@ public class ReversiGameEvaluator
 				{
 					// A won or lost end position outweighs any positional score, and halving
 					// leaves room for the added terms without overflow.
-					temp = int.MaxValue / 2;
+					gameOverValue = int.MaxValue / 2;
 				}
 				else if (count < 0)
 				{
-					temp = -(int.MaxValue / 2);
+					gameOverValue = -(int.MaxValue / 2);
 				}
 			} 
 
 
-            return count + GetCornerValue(boardSize,copyBoard, currentStone) + temp + GetOuterValue(boardSize, copyBoard, currentStone) + GetDisadvantageValue(boardSize, copyBoard, currentStone) + GetPreCornerValue(boardSize, copyBoard, currentStone) ;
+            return count + GetCornerValue(boardSize,copyBoard, currentStone) + gameOverValue + GetOuterValue(boardSize, copyBoard, currentStone) + GetDisadvantageValue(boardSize, copyBoard, currentStone) + GetPreCornerValue(boardSize, copyBoard, currentStone) ;
         }
 
 		var opponentStone = GetOpponentStone(currentStone);
