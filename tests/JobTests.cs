@@ -1,4 +1,4 @@
-// One short test a job (J1-J13), each driven through the game's scripts in the host's scenes.
+// One short test a job, each driven through the game's scripts in the host's scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,7 +58,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J1_LobbyStartUpSignsInAndEnablesTheServerButtons()
+    public void LobbyStartUpSignsInAndEnablesTheServerButtons()
     {
         StartServer();
         SceneManager.LoadScene("Main");
@@ -83,7 +83,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J2_LabelsShowTheirTextAndAnUnknownKeyItsName()
+    public void LabelsShowTheirTextAndAnUnknownKeyItsName()
     {
         StartLobby();
         Assert.Equal("Single Player", TextOf("SinglePlayLabel").text);
@@ -96,7 +96,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J3_SinglePlayRefusesUnhintedSquaresAndTheComputerAnswers()
+    public void SinglePlayRefusesUnhintedSquaresAndTheComputerAnswers()
     {
         StartSingleGame("Medium");
         Assert.Equal(4, Count('+'));
@@ -119,7 +119,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J4_ResultPopupThenRestartAndLobby()
+    public void ResultPopupThenRestartAndLobby()
     {
         StartSingleGame("Easy");
         PlayToResult();
@@ -143,7 +143,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J5_QuickMatchToItsResultAndARematch()
+    public void QuickMatchToItsResultAndARematch()
     {
         StartServer();
         StartLobby();
@@ -172,7 +172,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J6_CancelOrBackStopsTheSearch()
+    public void CancelOrBackStopsTheSearch()
     {
         StartServer();
         StartLobby();
@@ -199,7 +199,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J7_LostServerInAGameAndInTheLobby()
+    public void LostServerInAGameAndInTheLobby()
     {
         StartServer();
         StartLobby();
@@ -221,7 +221,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J8_BackKeyInTheGameAndTheLobby()
+    public void BackKeyInTheGameAndTheLobby()
     {
         bool quit = false;
         Application.quitting += () => quit = true;
@@ -254,7 +254,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J9_FacebookLoginSignsInToFirebase()
+    public void FacebookLoginSignsInToFirebase()
     {
         StartLobby();
         Click("Facebook");
@@ -264,7 +264,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J10_PushTokenAndMessagesAreLogged()
+    public void PushTokenAndMessagesAreLogged()
     {
         StartLobby();
         Assert.True(Logged("Received Registration Token: "));
@@ -273,7 +273,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J11_LeaderboardRowAndLobbyButtons()
+    public void LeaderboardRowAndLobbyButtons()
     {
         GameObject row = new GameObject("Row");
         LeaderboardItem item = row.AddComponent<LeaderboardItem>();
@@ -292,7 +292,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J12_AutomationRequestsDuringAGame()
+    public void AutomationRequestsDuringAGame()
     {
         StartSingleGame("Hard");
         Assert.Contains("\"gameState\"", Commands.Tas(0, "GetRegisteredReceiver"));
@@ -328,7 +328,7 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void J13_SoundEffectsPlayTheirClips()
+    public void SoundEffectsPlayTheirClips()
     {
         StartLobby();
         foreach (SoundManager.SoundType type in new[] { SoundManager.SoundType.PUTDOWN, SoundManager.SoundType.WIN, SoundManager.SoundType.LOSE, SoundManager.SoundType.DRAW })
